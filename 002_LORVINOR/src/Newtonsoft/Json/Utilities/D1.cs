@@ -1,0 +1,9 @@
+using System;
+
+namespace Newtonsoft.Json.Utilities
+{
+    /// <summary>
+    /// Takes no arguments and returns an untyped object.
+    /// </summary>
+    public delegate Object D1();
+}
