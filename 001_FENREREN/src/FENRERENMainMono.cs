@@ -12,9 +12,6 @@ using FENREREN.Lib.Loom;
 using FENREREN.Core.Storage;
 using FENREREN.Core.GroupMonitorService;
 using FENREREN.Core.Analytics;
-using FENREREN.Core.Push;
-using FENREREN.Core.Billing;
-using FENREREN.Lib.SimpleJson;
 
 namespace FENREREN
 {

@@ -7,6 +7,7 @@ using UnityEngine;
 using Utilities;
 
 using FENREREN.Lib.HTTP;
+using FENREREN.Lib.JsonUtil;
 
 using Services.CDS;
 

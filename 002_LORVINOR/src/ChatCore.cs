@@ -1,5 +1,4 @@
 using FENREREN.Core;
-using FENREREN.Chat;
 using LORVINOR.Base;
 using UnityEngine;
 

@@ -287,6 +287,8 @@ public sealed class CollectionCore : Singleton<CollectionCore>, IModule
 
     void OnAddedEntitlement(Entitlement addedEnt)
     {
+        // EntitlementsHandler reports a failed add with null.
+        if (addedEnt == null) return;
         if (assetInfoDict.ContainsKey(addedEnt.AssetName))
         {
             AssetInfo assetInfo = assetInfoDict[addedEnt.AssetName];

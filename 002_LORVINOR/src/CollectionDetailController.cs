@@ -3,11 +3,9 @@ using FENREREN;
 using FENREREN.Collections;
 using FENREREN.Core;
 using FENREREN.Core.Analytics;
-using SC = SampleClassLibrary;
 using LORVINOR.Base;
 using LORVINOR.Services;
 using System.Collections.Generic;
-using UniExtensions;
 
 public class CollectionDetailController : MonoBehaviour
 {

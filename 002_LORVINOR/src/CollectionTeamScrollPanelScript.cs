@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using FENREREN.Base;
 using FENREREN.Collections;
 using FENREREN.Core;
 using LORVINOR.Base;
-using PF.Core;
-using PF.MainGame;
 using LORVINOR.Services;
 using UnityEngine;
 

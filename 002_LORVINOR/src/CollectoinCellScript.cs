@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using FENREREN.Collections;
 using FENREREN;
-using NPNetwork;
 /// <summary>
 /// Fills one row of the collection grid with buttons scaled to 0.8 and placed at the x offsets in
 /// buttonXPositions.

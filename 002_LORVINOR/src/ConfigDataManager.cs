@@ -4,6 +4,7 @@ using FENREREN.Collections;
 using FENREREN.Core;
 using LORVINOR.Base;
 using UnityEngine;
+using FENREREN.Lib.JsonUtil;
 
 [Prefab("ConfigDataManager")]
 public class ConfigDataManager : Singleton<ConfigDataManager>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using FENREREN.Collections;
-using PF;
 using LORVINOR.Base;
 using LORVINOR.Services;
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PF.Controllers;
 using FENREREN.Core;
 using FENREREN.Gachas;
 using FENREREN.Collections;

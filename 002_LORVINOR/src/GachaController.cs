@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PF.Controllers;
 using FENREREN.Gachas;
 using FENREREN.Core;
 using UnityEngine;

@@ -10,11 +10,8 @@ public class GachaDetailPetScroll : ScrollPanel {
     SpringPanel sp;
     int autoScrollCurrentIndex;
 
-    /// <summary>
-    /// Adds to the existing list without clearing it first, so calling this twice shows each asset
-    /// twice.
-    /// </summary>
     public void StartScrollView (List<string> _assetNameList) {
+        assetList.Clear ();
         _assetNameList.Sort((s1, s2) => s2.CompareTo(s1));
         foreach (string assetName in _assetNameList) {
             assetList.Add(CollectionCore.Instance.GetAssetInfoByName(assetName));
@@ -39,6 +36,7 @@ public class GachaDetailPetScroll : ScrollPanel {
         });
         int count = assetList.Count;
         Show(count);
+        StartAutoScroll ();
     }
 
     GameObject aCell;
@@ -72,9 +70,8 @@ public class GachaDetailPetScroll : ScrollPanel {
     }
 
     void DoAutoScroll () {
-        // Counts pages as half the asset count, e.g. 7 assets gives 3 pages and index 0 to 2; this
-        // assumes two items per page.
-        if (autoScrollCurrentIndex < Mathf.Floor (assetList.Count / 2) - 1) {
+        // One page per asset.
+        if (autoScrollCurrentIndex < assetList.Count - 1) {
             autoScrollCurrentIndex ++;
         } else {
             autoScrollCurrentIndex = 0;

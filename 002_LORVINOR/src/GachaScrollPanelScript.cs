@@ -7,7 +7,6 @@ using LORVINOR.Services;
 using LORVINOR.Base;
 using FENREREN.Gachas;
 using FENREREN.Collections;
-using UniExtensions;
 
 public class GachaScrollPanelScript : ScrollPanel {
 	private bool showGacha;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using LORVINOR.Base;
 using FENREREN.Collections;
-using FENREREN.Variable;
 using LORVINOR.Services;
 
 public class GamePreviewHealButtonScript : MonoBehaviour {

@@ -1,15 +1,12 @@
 using UnityEngine;
 using FENREREN.Collections;
 using FENREREN.Core;
-using FENREREN.Core.Json;
 using FENREREN.Core.Analytics;
 using FENREREN.Currency;
-using UniExtensions.Animations;
 using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using PF;
 using LORVINOR.Base;
 using LORVINOR.Services;
 

@@ -44,7 +44,7 @@ public class GhostPet : MonoBehaviour {
 		if (launched) {
 			// A restart, or passing maxDist from the launch point, ends the flight once; clearing
 			// launched stops this from restarting the fade each frame.
-			if (SlingGameManager.instance.state == GameState.kRestart || (transform.position - startPos).magnitude > maxDist) {
+			if (SlingGameManager.instance.state == SlingGameState.NONE || (transform.position - startPos).magnitude > maxDist) {
                 launched = false;
                 if (trailRenderer != null) {
                     // Stopping first keeps only one fade running over the trail.

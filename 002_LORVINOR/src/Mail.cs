@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using LORVINOR.Base;
 using UnityEngine;
 using FENREREN.Core.Analytics;
+using FENREREN.Lib.JsonUtil;
 
 
 public class Mail  {

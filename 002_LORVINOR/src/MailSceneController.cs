@@ -1,5 +1,4 @@
 using UnityEngine;
-using UniExtensions;
 using FENREREN.Core.Analytics;
 using LORVINOR.Base;
 

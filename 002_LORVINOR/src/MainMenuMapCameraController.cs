@@ -491,7 +491,7 @@ public class MainMenuMapCameraController : MonoBehaviour {
 					{
 						LevelCheckInMap aLevelCheckInMap = aLevelSelectionScript.gameObject.GetComponent<LevelCheckInMap>();
 						if(aLevelCheckInMap != null) {
-							if(aLevelCheckInMap.aLevelType == LevelCheckInMap.LEVELTYPE.PVE)
+							if(aLevelCheckInMap.aLevelType == LEVEL_TYPE.LEVEL_MAIN)
 							{
 								if(UserCustomData.Instance.GetMainProgressLevel() == aLevelCheckInMap.level
 								   && aLevelSelectionScript.regionOnly_CameraPosition != Vector3.zero)
@@ -540,7 +540,7 @@ public class MainMenuMapCameraController : MonoBehaviour {
 						LevelCheckInMap aLevelCheckInMap = aLevelSelectionScript.gameObject.GetComponent<LevelCheckInMap>();
 
 						if(aLevelCheckInMap != null) {
-							if(aLevelCheckInMap.aLevelType == LevelCheckInMap.LEVELTYPE.PVE) {
+							if(aLevelCheckInMap.aLevelType == LEVEL_TYPE.LEVEL_MAIN) {
 								if(GameObject.Find("PVELevelController").GetComponent<MainGameLevelController>().currentLevel == aLevelCheckInMap.level
 								   && aLevelSelectionScript.regionOnly_CameraPosition != Vector3.zero) {
 

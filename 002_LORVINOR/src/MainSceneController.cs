@@ -4,11 +4,9 @@ using System;
 using LORVINOR.Base;
 using LORVINOR.Services;
 using FENREREN.Core;
-using FENREREN.Core.Collections;
 using FENREREN.Core.Analytics;
 using FENREREN.Core.Users;
 using FENREREN.Collections;
-using FENREREN.Json;
 using FENREREN.SocialGraph;
 
 public class MainSceneController : MonoBehaviour

@@ -6,7 +6,6 @@ using FENREREN.Core.Analytics;
 using FENREREN.Collections;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using PF.Screens;
 using LORVINOR.Services;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 

@@ -9,6 +9,8 @@ public enum BATTLE_RESULT
 	LOSE,
 	DRAW,
 	FINAL_WIN,
+	FINAL_LOSE,
+	FINAL_DRAW,
 }
 
 public class PVEBattleResultManager : MonoBehaviour
@@ -197,7 +199,7 @@ public class PVEBattleResultManager : MonoBehaviour
 
 			aiBot.SetUpAIBot(
 				(int)(enemyBattlePets[0].CurrentAttack * pool.minAttackMultiplier),
-                (int)(enemyBattlePets[0].CurrentAttack * pool.minAttackMultiplier),
+                (int)(enemyBattlePets[0].CurrentAttack * pool.maxAttackMultiplier),
 				(int)(enemyBattlePets[0].MaxHealth / 2f * pool.minDef),
                 (int)(enemyBattlePets[0].MaxHealth / 2f * pool.maxDef),
 				enemyBattlePets[0].NumSling, pool.attackSpeed, pool.attackSpeedVariance);
@@ -408,7 +410,7 @@ public class PVEBattleResultManager : MonoBehaviour
 		GameObject floaterObj = (GameObject)Instantiate(damageFloater, attackEffect.transform.position + floaterDir, Quaternion.identity);
 		Floater floater = floaterObj.GetComponent<Floater>();
 		floater.direction = floaterDir;
-		if (result == AffinityResult.Weak)
+		if (result == AffinityResult.WeakAgainst)
 		{
 			floater.SetValue(damageDone.ToString(), "(-25%)", floaterWeak);
 			

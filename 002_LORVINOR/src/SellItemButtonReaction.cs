@@ -1,6 +1,5 @@
 using UnityEngine;
 using LORVINOR.Base;
-using PF.AssistLib;
 using FENREREN.Collections;
 
 /// <summary>

@@ -220,7 +220,7 @@ public class StoreConfirmController : MonoBehaviour {
 		} else {
 			titleLabel.text = trade;
 			toCountLabel.text = "x " + rule.ToUnits.ToString();
-			if (_storeType == GameStore.STORE_TYPE.GOLD) {
+			if (_storeType == GameStore.STORE_TYPE.STANDARD) {
 				toSymbol.spriteName = "icon_coin";
 				detailLabel.text = trade + rubies + _for + coins + question;
 			} else if (_storeType == GameStore.STORE_TYPE.HEART) {

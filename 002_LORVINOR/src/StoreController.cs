@@ -1,6 +1,5 @@
 using UnityEngine;
 using LORVINOR.Base;
-using PF.Collections;
 using LORVINOR.Services;
 using FENREREN;
 using FENREREN.Core;

@@ -42,14 +42,14 @@ public class StoreScrollPanelScript : ScrollPanel {
 	}
 	
 	/// <summary>
-	/// The cell index reads skuList for PREMIUM and exchangeRules for GOLD or HEART, matching how
+	/// The cell index reads skuList for PREMIUM and exchangeRules for STANDARD or HEART, matching how
 	/// the panel was filled.
 	/// </summary>
 	public override void SetUpCell(int _currentIndex, GameObject _aCell) {
 		CellItemScript _aCellContentInfoScript = _aCell.GetComponent<CellItemScript>();
 		if (storeType == GameStore.STORE_TYPE.PREMIUM) {
 			_aCellContentInfoScript.SetItem(storeType, skuList[_currentIndex]);
-		} else if (storeType == GameStore.STORE_TYPE.GOLD || storeType == GameStore.STORE_TYPE.HEART) {
+		} else if (storeType == GameStore.STORE_TYPE.STANDARD || storeType == GameStore.STORE_TYPE.HEART) {
 			_aCellContentInfoScript.SetItem(storeType, exchangeRules[_currentIndex]);
 		}
 	}

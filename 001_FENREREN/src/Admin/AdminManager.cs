@@ -109,10 +109,10 @@ namespace FENREREN.Admin{
 		}
 
 		public static AdminManager Create(IAdminSettings adminSettings, INPNFSettings appSettings, string user, CoroutineQueue queue) {
-			return new AdminManager("https://api.gameplatform.example", adminSettings, appSettings, user, null, queue);
+			return new AdminManager(FENRERENMain.PlatformServer, adminSettings, appSettings, user, null, queue);
 		}
 		public static AdminManager Create(IAdminSettings adminSettings, INPNFSettings appSettings, string user, MonoBehaviour context) {
-			return new AdminManager("https://api.gameplatform.example", adminSettings, appSettings, user, context, null);
+			return new AdminManager(FENRERENMain.PlatformServer, adminSettings, appSettings, user, context, null);
 		}
 
 		/// <summary>
@@ -383,7 +383,7 @@ namespace FENREREN.Admin{
 				// A separate RestClient with no token providers is used, so these requests do not
 				// depend on the credentials being checked. It is given mQueue, which is null in
 				// context mode.
-				RestClient mRestClient = new RestClient("https://api.gameplatform.example", mQueue);
+				RestClient mRestClient = new RestClient(FENRERENMain.PlatformServer, mQueue);
 
 				if (!String.IsNullOrEmpty(appProfile.AppId) && !String.IsNullOrEmpty(appProfile.AppSecret)) {
 					Dictionary<string, object> requestParams = new Dictionary<string, object>();
@@ -481,7 +481,7 @@ namespace FENREREN.Admin{
 				return;
 			}
 
-			string platformServer = "https://api.gameplatform.example";
+			string platformServer = FENRERENMain.PlatformServer;
 			RestClient mRestClient = new RestClient(platformServer, queue);
 
 			Dictionary<string, object> requestParams = new Dictionary<string, object>();

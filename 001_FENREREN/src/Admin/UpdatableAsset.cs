@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using FENREREN.Collections;
 using FENREREN.Core;
 using FENREREN.Core.Storage;
-using FENREREN.Core.Backup;
-using FENREREN.Core.Http;
 using FENREREN.Core.Utils;
 using FENREREN.Lib.MiniJSON;
 

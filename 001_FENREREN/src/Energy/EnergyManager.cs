@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FENREREN.Core.Networking;
 using FENREREN.Core.Utils;
 using FENREREN.Core.Storage;
 using FENREREN.Core;

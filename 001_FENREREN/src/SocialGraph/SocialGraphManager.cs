@@ -6,10 +6,8 @@ using FENREREN.Core;
 using FENREREN.Core.Utils;
 using FENREREN.Core.Users;
 
-using FENREREN.Core.Login;
 using FENREREN.Core.Network;
 using FENREREN.Core.GroupMonitorService;
-using FENREREN.Core.Api;
 using FENREREN.Lib.MiniJSON;
 
 namespace FENREREN.SocialGraph

@@ -1,7 +1,5 @@
 using System;
 using FENREREN.Core.Storage;
-using FENREREN.Core.Backup;
-using FENREREN.Core.Http;
 using FENREREN.Core.Utils;
 
 namespace FENREREN.Core.Configuration

@@ -1,5 +1,4 @@
 using FENREREN.Core.Utils;
-using FENREREN.Core.Config;
 using System;
 
 namespace FENREREN.Core.Configuration

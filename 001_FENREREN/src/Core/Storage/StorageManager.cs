@@ -5,7 +5,6 @@ namespace FENREREN.Core.Storage
     using System.IO;
     using System.Text.RegularExpressions;
     using FENREREN.Core.Network;
-    using FENREREN.Core.PubSub;
     using FENREREN.Core.Utils;
     using FENREREN.Lib.Loom;
     using UnityEngine;

@@ -161,11 +161,11 @@ namespace FENREREN.Core.Users
 
         #region Social
 
-        public Social Social { get; private set; }
+        public FENREREN.SocialGraph.Social Social { get; private set; }
 
         internal void ConstructSocial()
         {
-            Social = new Social(UserId);
+            Social = new FENREREN.SocialGraph.Social(UserId);
         }
 
         #endregion Social

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using FENREREN.Lib.LitJson;
+using LitJson;
 using System.Reflection;
 
 namespace FENREREN.Core.Utils
@@ -20,7 +20,7 @@ namespace FENREREN.Core.Utils
         /// <param name="json">Json.</param>
         internal static object ToObject(String type, string json) {
             JsonReader jr = new JsonReader(json);
-            return ReadValue(GetType (type), jr);
+            return JsonMapper.ToObject(json, GetType (type));
         }
 
         /// <summary>

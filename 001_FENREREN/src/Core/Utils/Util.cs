@@ -16,7 +16,7 @@ namespace FENREREN.Core.Utils
 		/// Debug text: Lists and Dictionaries are expanded element by element, DateTime uses the
 		/// wire format, and null gives an empty string.
 		/// </summary>
-		public static string Print (object o)
+		public static string Print (this object o)
 		{
 			string ret = string.Empty;
 			if(o != null){

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using FENREREN.Core.Users;
-using FENREREN.Core.Users.Connect;
 using FENREREN.Core.Utils;
 using FENREREN.Core.Network;
 

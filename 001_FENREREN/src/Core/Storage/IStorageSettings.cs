@@ -1,0 +1,10 @@
+namespace FENREREN.Core.Storage
+{
+    /// <summary>
+    /// Where the file caches are kept.
+    /// </summary>
+    internal interface IStorageSettings
+    {
+        string storagePath { get; }
+    }
+}
