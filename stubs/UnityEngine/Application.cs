@@ -56,7 +56,6 @@ namespace UnityEngine
         internal static float mDelta = 0.02f, mUnscaledDelta = 0.02f;
         internal static bool inFixed;
         public static float time { get; internal set; }
-        internal static float fixedTime;
         public static float deltaTime { get { return inFixed ? fixedDeltaTime : mDelta; } }
         public static float unscaledDeltaTime { get { return mUnscaledDelta; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;

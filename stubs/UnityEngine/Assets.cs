@@ -83,6 +83,7 @@ namespace UnityEngine
         static string mRoot;
         static readonly string[] textExt = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml" };
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 
         /// <summary>UNITY_RESOURCES_PATH, else 002_LORVINOR/Resources in the first folder upward from here that holds it.</summary>
         public static string root
@@ -106,7 +107,14 @@ namespace UnityEngine
         {
             var key = path + "|" + type.FullName;
             if (loaded.TryGetValue(key, out var o) && o) return o;
-            return loaded[key] = LoadFile(path, type) ?? Placeholders.Make(path, type);
+            o = LoadFile(path, type);
+            if (o == null && (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                // One placeholder prefab per path, whatever type it is asked as.
+                if (!prefabs.TryGetValue(path, out var g) || !g) prefabs[path] = g = (GameObject)Placeholders.Make(path, typeof(GameObject));
+                o = typeof(Component).IsAssignableFrom(type) ? g.GetComponent(type) : g;
+            }
+            return loaded[key] = o ?? Placeholders.Make(path, type);
         }
         static Object LoadFile(string path, Type type)
         {
@@ -124,18 +132,21 @@ namespace UnityEngine
         }
 
         public static void UnloadUnusedAssets() { }
+        internal static void Forget() { loaded.Clear(); prefabs.Clear(); mRoot = null; }
     }
 
     internal static class Placeholders
     {
         // A blank stand-in for a missing asset of the type asked for; a GameObject when the type is open.
-        internal static Object Make(string name, Type type)
+        internal static Object Make(string path, Type type)
         {
-            name = Path.GetFileName(name ?? "");
+            var name = Path.GetFileName(path ?? "");
             if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var go = new GameObject(name) { placeholder = true, asset = true }; // a prefab asset: not in the scene
                 Engine.objects.Remove(go);
+                if (path != null && StandIn.Prefabs.fills.TryGetValue(path, out var fill))
+                    try { fill(go); } catch (Exception e) { Debug.LogException(e); }
                 if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return go.GetComponent(type);
                 return go;
             }
@@ -168,8 +179,14 @@ namespace UnityEngine
                     if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetValue(c) != null) continue;
                     var ft = f.FieldType;
                     object v = null;
-                    if (ft == typeof(GameObject)) v = Child(go, f.Name);
-                    else if (typeof(Component).IsAssignableFrom(ft) && !GameObject.Concrete(ft).IsAbstract) v = Child(go, f.Name).GetComponent(ft);
+                    if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !GameObject.Concrete(ft).IsAbstract)
+                    {
+                        // A field named as a prefab points at an asset; others at a part of the object.
+                        var g = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) < 0 ? Child(go, f.Name)
+                            : new GameObject(f.Name) { placeholder = true, asset = true, depth = go.depth + 1 };
+                        if (g.asset) Engine.objects.Remove(g);
+                        v = ft == typeof(GameObject) ? (object)g : g.GetComponent(ft);
+                    }
                     else if (ft == typeof(string)) v = "";
                     else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);

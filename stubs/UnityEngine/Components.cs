@@ -25,7 +25,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         internal Vector3[] positions = new Vector3[2];
-        public void SetVertexCount(int n) { Array.Resize(ref positions, n); }
         public void SetPosition(int i, Vector3 p) { if (i >= 0 && i < positions.Length) positions[i] = p; }
     }
     public class TrailRenderer : Renderer { public float time { get; set; } public float startWidth { get; set; } }
@@ -72,7 +71,7 @@ namespace UnityEngine
             if (h == 0) h = w = 1;
             return new Vector3((l.x / w + 1) / 2 * Screen.width, (l.y / h + 1) / 2 * Screen.height, l.z);
         }
-        public Ray ScreenPointToRay(Vector3 p)
+        internal Ray ScreenPointToRay(Vector3 p)
         {
             var near = ScreenToWorldPoint(new Vector3(p.x, p.y, orthographic ? 0 : 0.3f));
             var dir = orthographic ? transform.rotation * Vector3.forward : ScreenToWorldPoint(new Vector3(p.x, p.y, 1)) - near;
@@ -80,11 +79,11 @@ namespace UnityEngine
         }
     }
 
-    public struct Ray
+    internal struct Ray
     {
         public Vector3 origin, direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) { return origin + direction * d; }
+        internal Vector3 GetPoint(float d) { return origin + direction * d; }
     }
 
     public class AudioSource : Behaviour

@@ -18,14 +18,16 @@ namespace UnityEngine
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
-        internal static MethodInfo FindMethod(Type t, string name)
+        // The method of that name with no parameter or one (the one-parameter form first when a value is sent).
+        internal static MethodInfo FindMethod(Type t, string name, bool withArg = false)
         {
             if (!methods.TryGetValue(t, out var map)) methods[t] = map = new Dictionary<string, MethodInfo>();
-            if (map.TryGetValue(name, out var m)) return m;
+            var key = withArg ? name + "/1" : name;
+            if (map.TryGetValue(key, out var m)) return m;
             for (var bt = t; bt != null && m == null; bt = bt.BaseType)
                 m = bt.GetMethods(Flags).Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition)
-                    .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
-            return map[name] = m;
+                    .OrderBy(x => x.GetParameters().Length == (withArg ? 1 : 0) ? 0 : 1).FirstOrDefault();
+            return map[key] = m;
         }
 
         internal static object Call(object target, MethodInfo m, object arg)
@@ -48,7 +50,7 @@ namespace UnityEngine
         {
             var mb = c as MonoBehaviour;
             if (mb == null || c.destroyed) return false;
-            var m = FindMethod(c.GetType(), name);
+            var m = FindMethod(c.GetType(), name, arg != null);
             if (m == null) return false;
             if (Call(c, m, arg) is IEnumerator e && c.gameObject.activeInHierarchy) mb.StartCoroutine(e);
             return true;
@@ -103,7 +105,6 @@ namespace UnityEngine
                         if (!mb.awoken) { if (deferredAwake != null) deferredAwake.Add(mb); else Wake(mb); }
                         else if (mb.enabled) Message(mb, "OnEnable");
                     }
-                    else if (c is Behaviour b) b.OnEnabledChanged();
                 }
         }
 

@@ -54,7 +54,7 @@ namespace UnityEngine.StandIn
     /// <summary>
     /// One finger / the left mouse button for the host and tests. Each call is queued and takes effect at the
     /// start of a later frame (one call per frame): Input follows, and the collider under the point gets
-    /// OnMouseDown, then OnMouseDrag every frame while held, then OnMouseUp (and OnMouseUpAsButton).
+    /// OnMouseDown, then OnMouseDrag every later frame while held, then OnMouseUp.
     /// Points are in screen pixels, or in world units for the *World variants (through Camera.main).
     /// </summary>
     public static class Pointer
@@ -129,11 +129,7 @@ namespace UnityEngine.StandIn
             Set(lastPos, TouchPhase.Ended);
             Input.held.Remove(KeyCode.Mouse0); Input.up.Add(KeyCode.Mouse0);
             var g = captured; captured = null;
-            if (g != null)
-            {
-                Engine.Send(g, "OnMouseUp", null);
-                if (Pick(lastPos) == g) Engine.Send(g, "OnMouseUpAsButton", null);
-            }
+            if (g != null) Engine.Send(g, "OnMouseUp", null);
         }
 
         internal static void BeginFrame()

@@ -14,7 +14,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var m = Engine.FindMethod(GetType(), methodName);
+            var m = Engine.FindMethod(GetType(), methodName, value != null);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started"); return null; }
             var e = Engine.Call(this, m, value) as IEnumerator;
             return e == null ? null : Coroutines.Start(this, e, methodName);

@@ -106,10 +106,8 @@ namespace UnityEngine
                 mEnabled = value;
                 if (go != null && go.activeInHierarchy && (this as MonoBehaviour)?.awoken != false)
                     Engine.Message(this, value ? "OnEnable" : "OnDisable");
-                OnEnabledChanged();
             }
         }
-        internal virtual void OnEnabledChanged() { }
     }
 
     public class GameObject : Object

@@ -18,7 +18,7 @@ namespace UnityEngine
         public float angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
+        internal float angularDrag = 0.05f;
         public float gravityScale { get; set; } = 1f;
         public bool isKinematic { get; set; }
         public Vector2 position { get { return transform.position; } set { var p = transform.position; transform.position = new Vector3(value.x, value.y, p.z); } }
@@ -314,7 +314,7 @@ namespace UnityEngine
             var d = end - start;
             return Raycast(start, d.normalized, d.magnitude, layerMask);
         }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        internal static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             return RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
         }
@@ -368,7 +368,7 @@ namespace UnityEngine
         internal override Vector3 Extents { get { return size * 0.5f; } }
         internal override Vector3 LocalCenter { get { return center; } }
     }
-    public struct RaycastHit
+    internal struct RaycastHit
     {
         public Vector3 point, normal;
         public float distance;

@@ -28,7 +28,6 @@ namespace UnityEngine.StandIn
             while (fixedAccum >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)
             {
                 fixedAccum -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 Time.inFixed = true;
                 try
                 {
@@ -50,7 +49,7 @@ namespace UnityEngine.StandIn
             if (quitRequested && !Quitted) Quit();
         }
 
-        /// <summary>Steps frames of dt until gameSeconds of game time have passed.</summary>
+        /// <summary>Steps frames of dt (unscaled) until their dt add up to gameSeconds.</summary>
         public static void Run(float gameSeconds, float dt = 0.02f)
         {
             for (float t = 0; t < gameSeconds - 1e-5f && !Quitted; t += dt) Step(dt);
@@ -103,14 +102,24 @@ namespace UnityEngine.StandIn
             Pointer.Reset();
             Scenes.pending = null;
             Application.loadedLevelName = "";
-            Time.time = Time.fixedTime = 0;
+            Time.time = 0;
             Time.frameCount = 0;
             Time.timeScale = 1;
+            Time.fixedDeltaTime = 0.02f;
+            Resources.Forget();
             fixedAccum = 0;
             quitRequested = Quitted = false;
             PlayerPrefs.Forget();
             Application.mPersistent = SystemInfo.mId = null; // the environment may point elsewhere now
         }
+    }
+
+    /// <summary>Prefab contents that the missing assets would hold, given by the host (by Resources path or bundle asset name).</summary>
+    public static class Prefabs
+    {
+        internal static readonly Dictionary<string, Action<GameObject>> fills = new Dictionary<string, Action<GameObject>>();
+        /// <summary>When the code loads the prefab at path, fill gets the blank prefab object (not in the scene, no Awake) to add components and set their fields.</summary>
+        public static void Register(string path, Action<GameObject> fill) { fills[path] = fill; }
     }
 
     /// <summary>Scene registry: the host names, for each scene the code loads, a builder of its root objects.</summary>
