@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using FENREREN;
 using FENREREN.Core;
 using FENREREN.Core.Users;
@@ -23,6 +24,8 @@ public class SdkPlatformTests
     public void InitStartsThePlatformAndCreatesAnAnonymousUser()
     {
         Frames.Reset();
+        // A new process has a new tracker: without this the identity goes out with an earlier test's client id.
+        typeof(FENREREN.Core.Users.Tracking.UserTrackingManager).GetField("sInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         using (SdkNetworkTests.LocalServer server = new SdkNetworkTests.LocalServer(request =>
         {
             string path = request.Url.AbsolutePath;

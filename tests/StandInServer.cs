@@ -31,14 +31,14 @@ public static class StandInServer
         probe.Stop();
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "Server.exe") + "\" " + port
-            + " --seed \"" + Path.Combine(dir, "seed.json") + "\" --cdn \"" + Path.Combine(Root, "002_LORVINOR", "cdn") + "\"")
-        { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            + " --seed \"" + Path.Combine(dir, "seed.json") + "\" --cdn \"" + Path.Combine(Root, "002_LORVINOR", "cdn") + "\" --stdin")
+        { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
         process = Process.Start(info);
         process.OutputDataReceived += (s, e) => { };
         process.ErrorDataReceived += (s, e) => { if (e.Data != null) Console.Error.WriteLine("server: " + e.Data); };
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(); } catch (Exception) { } };
+        // The server ends when this process ends and its standard input closes (--stdin).
         url = "http://127.0.0.1:" + port + "/";
         for (int i = 0; i < 200; i++)
         {

@@ -267,6 +267,11 @@ namespace FENREREN
 
         private void OnApplicationPauseLifeCycle() 
         {
+            // Post to Group Monitor: going to the background stops the energy timers and stamps
+            // the time as a quit does, so the resume counts the time away from there.
+            GMSMessage msg = new GMSMessage("AOO_QUIT", this.GetType().Name);
+            GroupMonitorServiceHandler.Instance.Post(msg);
+
             Logger.I("FENRERENMain: OnApplicationPause");
             foreach (ILifecycleListener listener in mLifecycleListeners)
             {

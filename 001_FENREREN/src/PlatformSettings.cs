@@ -28,7 +28,7 @@ namespace FENREREN
         public DeviceProfile DeviceProfile { get; internal set; }
 
         /// <summary>
-        /// The native analytics plugin; none runs here, so it stays null.
+        /// The native analytics plugin.
         /// </summary>
         public INPNFAnalytics Analytics { get; private set; }
 
@@ -45,6 +45,7 @@ namespace FENREREN
             settings.AppSecret = (string)data["appSecret"];
             settings.AppVersion = (string)data["appVersion"];
             settings.PlatformServer = (string)data["platformServer"];
+            settings.Analytics = new NativeAnalytics();
             return settings;
         }
     }

@@ -37,7 +37,7 @@ public class AIBot
     }
     public bool HasAttackScheduled() {
         // A nextAttack of 0 means nothing is scheduled.
-        return attacks > 0 && nextAttack != 0;
+        return nextAttack != 0;
     }
 
     public float GetNextAttack() {
@@ -60,6 +60,7 @@ public class AIBot
             nextSling = Random.Range(Time.time + (variation / 4),
 				Time.time + (variation / 2));
         } else {
+            nextAttack = 0;
             DLog.Log("Failed to schedule AI attack: " + attacks + " attacks left");
         }
     }

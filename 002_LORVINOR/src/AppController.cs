@@ -325,7 +325,7 @@ public class AppController : Singleton<AppController>
         // notifications are cancelled and no content check is set.
         if (!paused && !IsConnected())
         { 
-            AlertService.Instance.ShowAlertBox(Language.Get("LOC_ALERT_DEAD_PET_TITLE"), Language.Get("LOC_ALERT_ERROR_NETWORK_UNREACHABLE"), AlertSizeType.MID);
+            AlertService.Instance.ShowAlertBox(Language.Get("LOC_ALERT_ERROR_TITLE"), Language.Get("LOC_ALERT_ERROR_NETWORK_UNREACHABLE"), AlertSizeType.MID);
             return;
         }
 
@@ -467,6 +467,9 @@ public class AppController : Singleton<AppController>
 
     void SetLocalNotification()
     {
+        // Each pause times its reminders afresh; an earlier pause's values must not carry over.
+        notificationTimeInSecondForAll = 0;
+        notificationTimeInSecondForTeam = 0;
         // registering notifications for pets.
         Dictionary<String, FENREREN.Collections.Entitlement> entitlements = CollectionCore.Instance.GetAllEntitlements();
         foreach (KeyValuePair<string, FENREREN.Collections.Entitlement> item in entitlements)
@@ -483,8 +486,6 @@ public class AppController : Singleton<AppController>
             }
         }
 
-        // The two timer fields are never reset, so values from earlier pauses carry into this
-        // maximum.
         for (int i = 0; i < UserCustomData.Instance.teamsList.Count; i++)
         {
             int result = 0;
@@ -699,9 +700,9 @@ public class AppController : Singleton<AppController>
     {
         BaaSManager.Instance.OnLogin -= HandleOnBaaSLogin;
 
-        // OnUserReady only runs when a non-empty error string comes back; an empty one stops the
+        // The login reports "success", else "<status> : <message>"; a failed login stops the
         // launch after logging.
-        if(!string.IsNullOrEmpty(error))
+        if(error == "success")
         {
             OnUserReady();
         }

@@ -128,8 +128,7 @@ public class CollectionCellButtonScript : MonoBehaviour {
         // Truncation toward zero: 5 times 2.5 is charged as 12.5, which becomes 12.
         int gemCost = (int)(spaceToAdd * gemPerSpace);
 
-        // Each handler removes itself when it runs, but only the one that fires does so, and the
-        // other stays subscribed until a later debit.
+        // Whichever handler runs removes both, so neither stays subscribed for a later balance change.
         LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnRefreshOneBalance += OnRefreshOneBalance;
         LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnDebitedFailed += DebitedFailed;
         LORVINOR.Base.Singleton<CurrencyCore>.Instance.DebitCurrency("Gem", gemCost);
@@ -138,6 +137,7 @@ public class CollectionCellButtonScript : MonoBehaviour {
     private void DebitedFailed(FENREREN.Core.FENRERENError error)
     {
         LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnDebitedFailed -= DebitedFailed;
+        LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnRefreshOneBalance -= OnRefreshOneBalance;
 		LORVINOR.Base.Singleton<LoadingSpinner>.Instance.DisableLoadingSpinner();
 		if (error.Messages != null)
 		{
@@ -164,6 +164,7 @@ public class CollectionCellButtonScript : MonoBehaviour {
     private void OnRefreshOneBalance(string currencyName, int balance)
     {
         LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnRefreshOneBalance -= OnRefreshOneBalance;
+        LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnDebitedFailed -= DebitedFailed;
         int spaceToAdd = int.Parse((string)LORVINOR.Base.Singleton<ConfigDataManager>.Instance.GetConfigValue("extra_space_count", null));
         // The space is only added after the balance refresh, so a failed debit never grants space.
         LORVINOR.Base.Singleton<UserCustomData>.Instance.IncreasePetInventoryLimit(spaceToAdd, true);
@@ -177,6 +178,8 @@ public class CollectionCellButtonScript : MonoBehaviour {
 	public void CheckIfthisPetIsSelected(int teamIndex){
 
         petIcon.color = Color.white;
+		// The extra-space cell holds no pet.
+		if (entitlement == null) return;
 		
 		//show a gray background if it's the pet is currently selected;
 		CollectionCellButtonReactionHandler aCollectionCellButtonReactionHandler = GetComponent<CollectionCellButtonReactionHandler>();

@@ -579,7 +579,7 @@ public class CollectionDetailController : MonoBehaviour
 					
 					foreach (object teamMember in team) 
 					{
-						if(entitlement.Id.Equals((string)teamMember) && entitlement == null)
+						if(entitlement.Id.Equals((string)teamMember))
 						{
 							sellButton.gameObject.GetComponent<Collider>().enabled = false;
 							break;
@@ -705,9 +705,12 @@ public class CollectionDetailController : MonoBehaviour
 		shouldDisableLoadingSpinner = true;
 		LoadingSpinner.Instance.EnableLoadingSpinner(string.Empty, true);
 		// The handler is subscribed before the removal request so that the completion event is not
-		// missed.
+		// missed, and detached if the removal fails.
 		Singleton<CollectionCore>.Instance.entitlementsHandler.OnRemovedEntitlement += OnRemovedEntitlement;
-		Singleton<CollectionCore>.Instance.entitlementsHandler.RemoveEntitlement(entitlement, null);
+		Singleton<CollectionCore>.Instance.entitlementsHandler.RemoveEntitlement(entitlement, delegate(FENRERENError error) {
+			Singleton<CollectionCore>.Instance.entitlementsHandler.OnRemovedEntitlement -= OnRemovedEntitlement;
+			LoadingSpinner.Instance.DisableLoadingSpinner();
+		});
 	}
 	
 	private void OnRemovedEntitlement(Entitlement aEntitlement)

@@ -55,7 +55,7 @@ public class CollectionTeamListSaveScript : MonoBehaviour
         for (int i = 0; i < UserCustomData.Instance.teamsList.Count; i++)
         {
             List<object> targetTeam = UserCustomData.Instance.teamsList[i] as List<object>;
-            if (originalTeamList.Count <= UserCustomData.Instance.teamsList.Count)
+            if (i < originalTeamList.Count)
             {
                 List<object> originalTeam = originalTeamList[i] as List<object>;
                 if (targetTeam.Count == originalTeam.Count)//if unit count per each team is same

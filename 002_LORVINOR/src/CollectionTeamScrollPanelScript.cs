@@ -921,8 +921,8 @@ public class CollectionTeamScrollPanelScript : ScrollPanel
 		// Gem cost is count times price, truncated toward zero. For example, 5 spaces at 10 gems
 		// each cost 50 gems.
 		int gemCount = (int)(count * value);
-		// A balance refresh is treated as a successful debit. Each handler unsubscribes itself
-		// when it fires.
+		// A balance refresh is treated as a successful debit. Whichever handler fires unsubscribes
+		// both.
 		CurrencyCore.Instance.OnRefreshOneBalance += OnRefreshOneBalance;
 		CurrencyCore.Instance.OnDebitedFailed	+= DebitedFailed;
 		CurrencyCore.Instance.DebitCurrency ("Gem", gemCount);
@@ -930,6 +930,7 @@ public class CollectionTeamScrollPanelScript : ScrollPanel
 
 	private void OnRefreshOneBalance(string currencyName, int balance) {
 		CurrencyCore.Instance.OnRefreshOneBalance -= OnRefreshOneBalance;
+		CurrencyCore.Instance.OnDebitedFailed -= DebitedFailed;
 		// Space is increased by the configured count after the debit. The view is then refreshed
 		// so the counter shows the new total.
 		UserCustomData.Instance.IncreasePetInventoryLimit (int.Parse ((string)ConfigDataManager.Instance.GetConfigValue ("extra_space_count")), true);
@@ -939,6 +940,7 @@ public class CollectionTeamScrollPanelScript : ScrollPanel
 
 	private void DebitedFailed(FENRERENError error) {
 		CurrencyCore.Instance.OnDebitedFailed -= DebitedFailed;
+		CurrencyCore.Instance.OnRefreshOneBalance -= OnRefreshOneBalance;
 		LoadingSpinner.Instance.DisableLoadingSpinner ();
 
 		if (error.Messages != null) {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using LORVINOR.Base;
 using LORVINOR.Services;
 using FENREREN.Core.Analytics;
@@ -39,7 +40,7 @@ public class FriendItemScript : MonoBehaviour {
 	}
 
 	public void CheckEnergyButton(string timeStr) {
-		DateTime result = DateTime.Parse(timeStr);
+		DateTime result = DateTime.Parse(timeStr, CultureInfo.InvariantCulture);
 		int energyTimer  = int.Parse((string) Singleton<ConfigDataManager>.Instance.GetConfigValue("energy_send_timer"));
 		DateTime addedTime = result.AddMinutes((double)energyTimer);
 		if(DateTime.Compare(addedTime , Singleton<AppController>.Instance.GetAppTime().GetDateTime()) >= 0) {
@@ -50,7 +51,7 @@ public class FriendItemScript : MonoBehaviour {
 	private void SendHealthPack() {
 		LoadingSpinner.Instance.EnableLoadingSpinner(string.Empty, true);
 		Debug.LogError ("sending Health");
-		mailSentTime = Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString();
+		mailSentTime = Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString(CultureInfo.InvariantCulture);
 		CheckEnergyButton(mailSentTime);
 		Singleton<BaaSManager>.Instance.OnAddMail += HandleOnAddMail;
 		Singleton<BaaSManager>.Instance.AddMailToUser(Singleton<UserCore>.Instance.mUser.UserId, 
@@ -69,7 +70,7 @@ public class FriendItemScript : MonoBehaviour {
 		Singleton<BaaSManager>.Instance.OnAddMail -= HandleOnAddMail;
 		if(obj != null) {
 			Singleton<BaaSManager>.Instance.OnSetEnergySentData += HandleOnSetEnergySentData;
-			Singleton<BaaSManager>.Instance.SetEnergySentTime(Singleton<UserCore>.Instance.mUser.UserId, friendId, Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString());
+			Singleton<BaaSManager>.Instance.SetEnergySentTime(Singleton<UserCore>.Instance.mUser.UserId, friendId, Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString(CultureInfo.InvariantCulture));
 		}
 	}
 

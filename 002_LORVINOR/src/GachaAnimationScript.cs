@@ -109,6 +109,11 @@ public class GachaAnimationScript : MonoBehaviour {
     /// The pet 3D object.
     /// </summary>
     GameObject petObj3D;
+
+    /// <summary>
+    /// The rarity crystal and its break effect shown for the current prize.
+    /// </summary>
+    GameObject eggCristalObj, eggCristalBreakObj;
     
     Gacha gacha;
 
@@ -314,6 +319,7 @@ public class GachaAnimationScript : MonoBehaviour {
                 nameLabel.text = aInfo.asset.GetCustom("displayTitle").ToString();
                 if(aInfo.assetCategory.Equals("Pets")){
 
+                    affinitySprite.gameObject.SetActive(true);
                     if(aInfo.asset.GetCustom("affinity").Equals("Fire")){
                         affinitySprite.spriteName = "icon_fireSymbol";
                     }else if(aInfo.asset.GetCustom("affinity").Equals("Water")){
@@ -353,12 +359,12 @@ public class GachaAnimationScript : MonoBehaviour {
 
                 }
 
-                GameObject eggCristalObj = (GameObject)Instantiate (eggCristalObjects [rarityIndex]);
+                eggCristalObj = (GameObject)Instantiate (eggCristalObjects [rarityIndex]);
                 eggCristalObj.transform.parent = eggCristalObject.transform;
                 eggCristalObj.transform.localPosition = Vector3.zero;
                 eggCristalObj.transform.localEulerAngles = Vector3.zero;
 
-                GameObject eggCristalBreakObj = (GameObject)Instantiate (eggCristalBreakObjects [rarityIndex]);
+                eggCristalBreakObj = (GameObject)Instantiate (eggCristalBreakObjects [rarityIndex]);
                 eggCristalBreakObj.transform.parent = eggCristalBreakObject.transform;
                 eggCristalBreakObj.transform.localPosition = Vector3.zero;
                 eggCristalBreakObj.transform.localEulerAngles = Vector3.zero;
@@ -370,6 +376,7 @@ public class GachaAnimationScript : MonoBehaviour {
                     if(aInfo.assetCategory.Equals("Pets")){
 
                         if(closeButtonContainer.activeSelf){
+                            petInfoContainer.SetActive(true);
                             itemInfoContainer.SetActive(false);
                             attackLabelContainer.SetActive(true);
                             attackCounter.transform.parent.gameObject.SetActive(true);
@@ -454,6 +461,8 @@ public class GachaAnimationScript : MonoBehaviour {
             closeButtonContainer.SetActive (false);
             Destroy (petObj3D);
             petObj3D = null;
+            Destroy (eggCristalObj);
+            Destroy (eggCristalBreakObj);
             rarityTitle.gameObject.SetActive (false);
             GachaGotEntitlement (entitlementList, gacha, gacahTimeSpent, entitlementTimeSpent);
         } else {

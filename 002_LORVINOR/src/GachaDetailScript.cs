@@ -27,13 +27,15 @@ public class GachaDetailScript : MonoBehaviour {
 		gameObject.SetActive(true);
 		titleLabel.text = gacha.Name;
 
-		// A bucket names its prize as the first quoted token of its criteria, as formulas do,
-		// e.g. assetName == "PigLevel1".
+		// A bucket names its prizes as the quoted tokens of its criteria, as formulas do,
+		// e.g. assetName == "PigLevel1" or assetName in ["PigLevel1","FoxLevel1"].
 		List<string> assetNames = new List<string>();
 		foreach (Bucket bucket in gacha.Buckets) {
-			string assetName = bucket.Criteria.Split('"')[1];
-			if (!assetNames.Contains(assetName)) {
-				assetNames.Add(assetName);
+			string[] tokens = bucket.Criteria.Split('"');
+			for (int i = 1; i < tokens.Length; i += 2) {
+				if (!assetNames.Contains(tokens[i])) {
+					assetNames.Add(tokens[i]);
+				}
 			}
 		}
 		aGachaDetailPetScroll.StartScrollView(assetNames);
@@ -56,6 +58,8 @@ public class GachaDetailScript : MonoBehaviour {
 		}
 		LoadingSpinner.Instance.EnableLoadingSpinner(string.Empty, true);
 		requestTime = DateTime.Now;
+		// A failed play raises nothing, so its handler may still be there.
+		GachaCore.Instance.gachaMachineHandler.OnPlayed -= OnPlayed;
 		GachaCore.Instance.gachaMachineHandler.OnPlayed += OnPlayed;
 		GachaCore.Instance.gachaMachineHandler.Play(gacha, gachaInput);
 		FENREREN.Core.Analytics.AnalyticsManager.Instance.PostEvent("gacha_spin", new Dictionary<string, string> { { "gacha", gacha.Name } });

@@ -144,8 +144,9 @@ public class GameResultsController : MonoBehaviour
 			temp.Add(currencyAwardName, currencyAwardAmount.ToString());
 			pendingRewards.Add(temp);
 		}
-		else
+		else if(result != BATTLE_RESULT.WIN && result != BATTLE_RESULT.FINAL_WIN)
 		{
+			// A win shows its own coins; the win branches hide the container when there are none.
 			coinRewardContainer.SetActive(false);
 		}
 		
@@ -210,11 +211,9 @@ public class GameResultsController : MonoBehaviour
 				
 				if(premiumAward > 0)
 				{
-					currencyAwardName = "Gem";
-					currencyAwardAmount = premiumAward;
-					
+					// The coin label's count-up reads currencyAwardName/Amount, so the gems are queued apart.
 					var temp = new Dictionary<string, string>();
-					temp.Add(currencyAwardName, currencyAwardAmount.ToString());
+					temp.Add("Gem", premiumAward.ToString());
 					pendingRewards.Add(temp);
 				}
 				
@@ -308,11 +307,9 @@ public class GameResultsController : MonoBehaviour
 				
 				if(premiumAward > 0)
 				{
-					currencyAwardName = "Gem";
-					currencyAwardAmount = premiumAward;
-					
+					// The token label's count-up reads currencyAwardName/Amount, so the gems are queued apart.
 					var temp = new Dictionary<string, string>();
-					temp.Add(currencyAwardName, currencyAwardAmount.ToString());
+					temp.Add("Gem", premiumAward.ToString());
 					pendingRewards.Add(temp);
 				}
 				
@@ -579,6 +576,9 @@ public class GameResultsController : MonoBehaviour
 	
 	private void HandleOnRefreshOneBalance(string currencyName, int balance)
 	{
+		// Each credit subscribes anew in AwardPending, so the handlers go once the credit is done.
+		Singleton<CurrencyCore>.Instance.OnRefreshOneBalance -= HandleOnRefreshOneBalance;
+		Singleton<CurrencyCore>.Instance.OnCreditedFailed -= HandleOnCreditedFailed;
 		Singleton<CurrencyCore>.Instance.RefreshAllBalances(0);
 		
 		if(currencyName == "Coin" || currencyName == "PVP_Token")
@@ -631,7 +631,13 @@ public class GameResultsController : MonoBehaviour
 				StartCoroutine(Apply3DPet(winPetRewardPivot, ai));
 			}
 			
-			if(pendingRewards.Count > 0)
+			// A heart reward of n packs stays queued until its n-th pack is added.
+			var head = pendingRewards.Count > 0 ? pendingRewards[0] as Dictionary<string, string> : null;
+			if(head != null && head.ContainsKey(healthPackName) && int.Parse(head[healthPackName]) > 1)
+			{
+				head[healthPackName] = (int.Parse(head[healthPackName]) - 1).ToString();
+			}
+			else if(pendingRewards.Count > 0)
 			{
 				pendingRewards.RemoveAt(0);
 			}

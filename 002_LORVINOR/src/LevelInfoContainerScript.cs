@@ -31,7 +31,7 @@ public class LevelInfoContainerScript : Singleton<LevelInfoContainerScript>
 	private int petsToLoad;
 	public bool isComingFromPreviousGame;
 
-	string loadedFieldBundleName;
+	public string loadedFieldBundleName;
 	string loadedFieldBGBundleName;
 
 	/// <summary>
@@ -245,9 +245,9 @@ public class LevelInfoContainerScript : Singleton<LevelInfoContainerScript>
 	public void UnloadBattleBundles()
 	{
 		string path = BundleManager.GetBundlePath(loadedFieldBundleName);
-		BundleManager.Instance.RemoveBundle(loadedFieldBundleName);
+		BundleManager.Instance.RemoveBundle(path);
 		path = BundleManager.GetBundlePath(loadedFieldBGBundleName);
-		BundleManager.Instance.RemoveBundle(loadedFieldBGBundleName);
+		BundleManager.Instance.RemoveBundle(path);
 	}
 
 	void OnDestroy()

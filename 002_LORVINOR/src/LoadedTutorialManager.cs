@@ -86,15 +86,15 @@ public class LoadedTutorialManager : MonoBehaviour
 						tutorialObjects [nextIndex].SetActive (true);
 				} else {
 						// no tutorial left, removing this tutorial
+						// update tutorial data
+						CustomPlayerPrefs.SetTutorial ("tutorial_" + tParent.parentObject, tChild.index + 1);
 						if (LORVINOR.Base.Singleton <UserCustomData>.Instance.userBaaSData != null) {
 								List<object> list = new List<object> ();
 				
-								// Index 0 is skipped. Each entry is "parentObject,savedIndex",
-								// e.g. saved 2 for "Gacha" gives "Gacha,2". The list is built
-								// before SetTutorial below, so this parent's entry still holds its
-								// earlier index.
-								for(int i = 1; i < LORVINOR.Base.Singleton <TutorialDataManager>.Instance.tutorialData.Count; i++) {
-										Tutorial_Parent tp = LORVINOR.Base.Singleton <TutorialDataManager>.Instance.GetTutorialParent (i);
+								// Each entry is "parentObject,savedIndex", e.g. saved 2 for "Gacha"
+								// gives "Gacha,2"; every parent is listed, this one with its new index.
+								for(int i = 0; i < LORVINOR.Base.Singleton <TutorialDataManager>.Instance.tutorialData.Count; i++) {
+										Tutorial_Parent tp = LORVINOR.Base.Singleton <TutorialDataManager>.Instance.tutorialData [i];
 										if (tp != null) {
 												int tutorialIndex = CustomPlayerPrefs.GetTutorial ("tutorial_" + tp.parentObject);
 												string str = tp.parentObject + "," + tutorialIndex.ToString ();
@@ -105,8 +105,6 @@ public class LoadedTutorialManager : MonoBehaviour
 
 						}
 						
-						// update tutorial data
-						CustomPlayerPrefs.SetTutorial ("tutorial_" + tParent.parentObject, tChild.index + 1);
 						// Runs before Destroy so the special-case scripts on this object are still
 						// reachable.
 						CheckSpecialCases ();

@@ -152,9 +152,9 @@ public class LoadingSpinner : Singleton<LoadingSpinner> {
         {
             int checkNumber = 1;
             string spriteBundleSearchString = "pet_collectionatlas" + checkNumber;
-            // Probes pet_collectionatlas1, 2, ... until a name is missing from the bundle. Atlases
+            // Probes pet_collectionatlas1 to 9 until a name is missing from the bundle. Atlases
             // that fail to load are skipped.
-            while (BundleManager.Instance.IsResourceExistsInBundle("Sprite", spriteBundleSearchString))
+            while (checkNumber < 10 && BundleManager.Instance.IsResourceExistsInBundle("Sprite", spriteBundleSearchString))
             {
                 if (checkNumber < 10)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using LORVINOR.Services;
 using LORVINOR.Base;
 using FENREREN.Collections;
@@ -114,7 +115,7 @@ public class MailItemScript : MonoBehaviour {
 				Singleton<BaaSManager>.Instance.GetEnergySentData(Singleton<UserCore>.Instance.mUser.UserId, users.ToArray());
 
 
-				DateTime result = DateTime.Parse(mail.itemDate);
+				DateTime result = DateTime.Parse(mail.itemDate, CultureInfo.InvariantCulture);
 				TimeSpan diff = Singleton<AppController>.Instance.GetAppTime().GetDateTime() - result;
 
 				int heartBonusTime = int.Parse((string) Singleton<ConfigDataManager>.Instance.GetConfigValue("mail_health_claim_bonus_time"));
@@ -154,7 +155,7 @@ public class MailItemScript : MonoBehaviour {
 
 			if(energySentDictionary.ContainsKey(mail.senderId)) {
 				string timeStr = energySentDictionary[mail.senderId];
-				DateTime result = DateTime.Parse(timeStr);
+				DateTime result = DateTime.Parse(timeStr, CultureInfo.InvariantCulture);
 				int energyTimer  = int.Parse((string) Singleton<ConfigDataManager>.Instance.GetConfigValue("energy_send_timer"));
 				DateTime addedTime = result.AddMinutes((double)energyTimer);
 				
@@ -171,9 +172,9 @@ public class MailItemScript : MonoBehaviour {
 				                                              "asset", 
 				                                              "HealthPack", 
 				                                              Language.Get("LOC_MAIL_HEALTHPACK_MESSAGE"),
-				                                              Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString());
+				                                              Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString(CultureInfo.InvariantCulture));
 
-			Singleton<BaaSManager>.Instance.SetEnergySentTime(Singleton<UserCore>.Instance.mUser.UserId, mail.senderId, Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString());
+			Singleton<BaaSManager>.Instance.SetEnergySentTime(Singleton<UserCore>.Instance.mUser.UserId, mail.senderId, Singleton<AppController>.Instance.GetAppTime().GetDateTime().ToString(CultureInfo.InvariantCulture));
 		}
 	}
 

@@ -329,11 +329,10 @@ public class MainSceneController : MonoBehaviour
 
                 int value = int.Parse(whole_data.Substring(indexOfComa+1, whole_data.Length-indexOfComa-1));
 
-                // Index 0 is skipped here and in the upload loop below, so the first tutorial
-                // entry is never read from or written to the backend.
-                for (int j = 1; j < TutorialDataManager.Instance.tutorialData.Count; j++)
+                // Every tutorial parent is read from the backend, as the upload loop below writes each one.
+                for (int j = 0; j < TutorialDataManager.Instance.tutorialData.Count; j++)
                 {
-                    Tutorial_Parent info = TutorialDataManager.Instance.GetTutorialParent(j);
+                    Tutorial_Parent info = TutorialDataManager.Instance.tutorialData[j];
                     // Matching uses Contains, so one stored name can set every tutorial parent
                     // whose name includes it.
                     if (info != null && info.parentObject.Contains(parentName))
@@ -344,8 +343,8 @@ public class MainSceneController : MonoBehaviour
             }
         } else if(UserCustomData.Instance.userBaaSData != null) {
             List<object> autoUpdateData = new List<object>();
-            for (int i = 1; i < TutorialDataManager.Instance.tutorialData.Count; i++) {
-                Tutorial_Parent info = TutorialDataManager.Instance.GetTutorialParent(i);
+            for (int i = 0; i < TutorialDataManager.Instance.tutorialData.Count; i++) {
+                Tutorial_Parent info = TutorialDataManager.Instance.tutorialData[i];
                 if(tutorial != null) {
                     int tutorialValue = CustomPlayerPrefs.GetTutorial("tutorial_" + info.parentObject);
                     String infoValue = info.parentObject + "," + tutorialValue.ToString();

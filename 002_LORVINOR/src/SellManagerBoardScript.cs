@@ -34,8 +34,8 @@ public class SellManagerBoardScript : MonoBehaviour
     }
 
     /// <summary>
-    /// A release below y = -0.3 adds the pet, anywhere else removes it. Changes are allowed only
-    /// while more than three pets would be left unsold; otherwise a warning shows.
+    /// A release below y = -0.3 adds the pet, anywhere else removes it. A pet is added only while
+    /// more than three pets are left unsold, so at least three stay; otherwise a warning shows.
     /// </summary>
     void OnCollectionButtonreleased(Vector3 pos, Entitlement ent)
     {
@@ -52,7 +52,7 @@ public class SellManagerBoardScript : MonoBehaviour
                 }
             }
         }
-        if (_entitlementList != null && listItem.Count - sellingEntitlementList.Count > 3)
+        if (_entitlementList != null && (listItem.Count - sellingEntitlementList.Count > 3 || pos.y > -0.3f))
         {
             if (pos.y <= -0.3f)
             {
@@ -138,7 +138,8 @@ public class SellManagerBoardScript : MonoBehaviour
                     }
                 }
             }
-            if (_entitlementList != null && listItem.Count - sellingEntitlementList.Count > 3)
+            // The board already keeps at least three pets unsold.
+            if (_entitlementList != null && listItem.Count - sellingEntitlementList.Count >= 3)
             {
                 string goldOrGem = string.Empty;
                 string culPrice = string.Empty;
@@ -185,13 +186,16 @@ public class SellManagerBoardScript : MonoBehaviour
             eventInfo["asset"] = sellingEntitlementList[sellingEntitlementCount].AssetName;
             AnalyticsManager.Instance.PostEvent("sell_pet", eventInfo);
 
-            Singleton<CollectionCore>.Instance.entitlementsHandler.RemoveEntitlement(sellingEntitlementList[sellingEntitlementCount], null);
+            Singleton<CollectionCore>.Instance.entitlementsHandler.RemoveEntitlement(sellingEntitlementList[sellingEntitlementCount], delegate(FENREREN.Core.FENRERENError error) {
+                Singleton<CollectionCore>.Instance.entitlementsHandler.OnRemovedEntitlement -= OnRemovedEntitlement;
+                Singleton<LoadingSpinner>.Instance.DisableLoadingSpinner();
+            });
         }
     }
 
     /// <summary>
-    /// The currency credit and cleanup happen only after the last removal; a failed removal that
-    /// never calls back leaves the spinner shown.
+    /// The currency credit and cleanup happen only after the last removal; a failed removal stops
+    /// the chain.
     /// </summary>
     void OnRemovedEntitlement(Entitlement aEntitlement)
     {

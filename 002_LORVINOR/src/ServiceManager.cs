@@ -93,9 +93,8 @@ public class ServiceManager : Singleton<ServiceManager>
 	{
 		CreateServiceObjects();
 
-		// The check depends on prefabs, not created objects. If every service is remotely off, the
-		// empty list counts as ready and the event fires on the next frame.
-		if(servicePrefabs.Count > 0)
+		// The check depends on created objects: if there are none (no service prefab, or every one
+		// remotely off), the empty list counts as ready and the event fires on the next frame.
 		{
 			checkUpdate = true;
 		

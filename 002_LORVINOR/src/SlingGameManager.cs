@@ -250,9 +250,8 @@ public class SlingGameManager : MonoBehaviour
 
 		//make level objects
 		if(testField == null && currentField == null){
-			// One field is picked at random from the sub-level's list each battle.
-			int chosenField = UnityEngine.Random.Range(0,levelData.fields.Length);
-			string fieldName = levelData.fields[chosenField];	
+			// The field is the one whose bundle LevelInfoContainerScript picked and loaded for this battle.
+			string fieldName = Singleton<LevelInfoContainerScript>.Instance.loadedFieldBundleName;
 
 			string fieldBundlePath = LORVINOR.Services.BundleManager.GetBundlePath(fieldName);
 
@@ -357,6 +356,15 @@ public class SlingGameManager : MonoBehaviour
 		
 		for(int g = 0; g < battlePets.Length; g++){
 			battlePets[g].ApplyPetBoosts();
+		}
+		// In a live match the opponent's client boosts its own team the same way, so both clients build both teams alike.
+		if(Singleton<LevelInfoContainerScript>.Instance.isPVP && Singleton<LevelInfoContainerScript>.Instance.pvpBot == null){
+			for(int b = 0; b < enemyBattlePets.Length; b++){
+				enemyBattlePets[b].passiveSkill.ActivatePetSkill(enemyBattlePets);
+			}
+			for(int g = 0; g < enemyBattlePets.Length; g++){
+				enemyBattlePets[g].ApplyPetBoosts();
+			}
 		}
 		
 		if(OnPetsCreated != null)
@@ -863,8 +871,8 @@ public class SlingGameManager : MonoBehaviour
 				battlePets[i].SaveHealthToPet();
 			}
 			// The PVP loss is stored before disconnecting, so it can be recorded even if the app
-			// never resumes.
-			if(Singleton<LevelInfoContainerScript>.Instance.isPVP){
+			// never resumes; once the battle has ended its result is already recorded.
+			if(Singleton<LevelInfoContainerScript>.Instance.isPVP && state != SlingGameState.ENDED){
 				PlayerPrefs.SetString("NeedUpdatePVPLossId", Singleton<UserCore>.Instance.mUser.UserId);
 				PlayerPrefs.SetInt("NeedUpdatePVPRating", Singleton<LevelInfoContainerScript>.Instance.opponentRating);
 				PlayerPrefs.Save();
@@ -920,14 +928,16 @@ public class SlingGameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// This forfeits, records the loss for the opponent's rating, and leaves to the main scene
-	/// without a transition.
+	/// This forfeits, records the loss for the opponent's rating (in PVP only; the PVE bundle failures
+	/// come here too), and leaves to the main scene without a transition.
 	/// </summary>
 	void AutoLosePVP(){
 		EndBattle();
-		PlayerPrefs.SetString("NeedUpdatePVPLossId", Singleton<UserCore>.Instance.mUser.UserId);
-		PlayerPrefs.SetInt("NeedUpdatePVPRating", Singleton<LevelInfoContainerScript>.Instance.opponentRating);
-		PlayerPrefs.Save();
+		if(Singleton<LevelInfoContainerScript>.Instance.isPVP){
+			PlayerPrefs.SetString("NeedUpdatePVPLossId", Singleton<UserCore>.Instance.mUser.UserId);
+			PlayerPrefs.SetInt("NeedUpdatePVPRating", Singleton<LevelInfoContainerScript>.Instance.opponentRating);
+			PlayerPrefs.Save();
+		}
 		Singleton<LevelInfoContainerScript>.Instance.SetShouldProceedNextLevel(false,false,false);
 		Application.LoadLevel("MainScene");
 	}
@@ -963,6 +973,10 @@ public class SlingGameManager : MonoBehaviour
 			Singleton<CurrencyCore>.Instance.CreditCurrency("Coin", dooberCredit);
 			dooberCredit = 0;
 		}
+		// ShowAward changed the rewards for the lost attempt; the continued battle starts from the level's own.
+		battleResult.rewardStandardCurrency = levelData.standardCurrencyReward;
+		battleResult.rewardStandardLostCurrency = levelData.standardCurrencyLostReward;
+		currentSuddenDeathBonus = 0;
 		
 		battleResult.EndBattleRound();
 

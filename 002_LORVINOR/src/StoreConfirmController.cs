@@ -120,6 +120,7 @@ public class StoreConfirmController : MonoBehaviour {
 			if (retryTime > 0) {
 				shouldRedeemPurchase = true;
 				retryTime--;
+				isRedeemFailed = false;
 			} else {
 				LoadingSpinner.Instance.DisableLoadingSpinner();
 				IAPCore.Instance.iapActionHandler.OnRedeemedFailed -= OnRedeemedFailed;
@@ -399,9 +400,9 @@ public class StoreConfirmController : MonoBehaviour {
 		AnalyticsManager.Instance.PostEvent("currency_convert_done", _analyticsDict);
 		CurrencyCore.Instance.OnRefreshAllBalances -= OnRefreshAllBalances;
 		CurrencyCore.Instance.OnConvertError -= OnConvertFailed;
-		// A Heart balance means hearts were traded: one health-pack entitlement is added per unit
-		// in rule.ToUnits, with an empty custom data dictionary shared by every call.
-		if (balanceDict.ContainsKey("Heart")) {
+		// A heart trade adds one health-pack entitlement per unit in rule.ToUnits, with an empty
+		// custom data dictionary shared by every call.
+		if (storeType == GameStore.STORE_TYPE.HEART) {
 			string currencyType = (string)ConfigDataManager.Instance.GetConfigValue("health_pack_name", null);
 			Dictionary<string, object> _localCustomData = new Dictionary<string, object>();
 			for (int i=0; i<rule.ToUnits; i++) {

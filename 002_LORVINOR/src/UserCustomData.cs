@@ -56,7 +56,8 @@ public class UserCustomData : Singleton<UserCustomData>
 
     /// <summary>
     /// Reads the current profile's custom data. A player with no team gets one made of three owned
-    /// pets (entitlements are loaded for it) and saved; OnDefaultTeamCreated follows in every case.
+    /// pets and two empty ones, the three teams the team screens page through (entitlements are
+    /// loaded for it), and saved; OnDefaultTeamCreated follows in every case.
     /// </summary>
     public void SetCustomData()
     {
@@ -98,6 +99,8 @@ public class UserCustomData : Singleton<UserCustomData>
         if (teamsList.Count == 0 && team.Count == 3)
         {
             teamsList.Add(team);
+            CreateEmptyTeam();
+            CreateEmptyTeam();
             UserCore.Instance.UpdateCustomData(false);
         }
         RaiseDefaultTeamCreated();

@@ -399,7 +399,7 @@ namespace StandIn
         static JObject CurByName(string name) { return Cur.Values.FirstOrDefault(c => (string)c["name"] == name); }
         static JObject CurById(JToken id) { JObject c; Cur.TryGetValue((string)id ?? "", out c); return Need(c, "Unknown currency " + id); }
 
-        /// <summary>The profile's bank of a currency (its receipt), created at the lower bound; energy recharges over time.</summary>
+        /// <summary>The profile's bank of a currency (its receipt), created at the lower bound (energy: full); energy recharges over time.</summary>
         static JObject Bank(string pid, JObject cur, bool create = true)
         {
             string cid = Json.Id(cur);
@@ -407,7 +407,7 @@ namespace StandIn
             var bank = banks[cid] as JObject;
             if (bank == null && create)
                 banks[cid] = bank = new JObject { ["_id"] = Json.Oid(NewId()), ["currencyTypeId"] = cid, ["profileId"] = pid,
-                    ["totalUnits"] = (long)cur["bounds"][0]["lower"], ["updatedAt"] = Json.Date(Json.Now()) };
+                    ["totalUnits"] = (long)cur["bounds"][0][cur["rechargeDurationS"] != null ? "upper" : "lower"], ["updatedAt"] = Json.Date(Json.Now()) };
             if (bank != null && cur["rechargeDurationS"] is JArray durations)
             {
                 long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), from = (long?)bank["rechargedAt"] ?? now;

@@ -69,8 +69,9 @@ namespace StandIn
                 else if (a == "--seed") { seedFile = v; i++; }
                 else if (a == "--state") { StateFile = v; i++; }
                 else if (a == "--cdn") { CdnDir = v; i++; }
+                else if (a == "--stdin") new Thread(() => { Console.In.ReadToEnd(); Environment.Exit(0); }) { IsBackground = true }.Start();
                 else if (!a.StartsWith("--") && port == null) port = a;
-                else { Console.Error.WriteLine("usage: Server.exe [PORT] [--port N] [--seed FILE] [--state FILE] [--cdn DIR]"); return 2; }
+                else { Console.Error.WriteLine("usage: Server.exe [PORT] [--port N] [--seed FILE] [--state FILE] [--cdn DIR] [--stdin]"); return 2; }
             }
             Seed = Json.Obj(File.ReadAllText(seedFile));
             port = port ?? (string)Seed["port"] ?? "5180";

@@ -19,14 +19,16 @@ namespace UnityEngine
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
         // The method of that name with no parameter or one (the one-parameter form first when a value is sent).
-        internal static MethodInfo FindMethod(Type t, string name, bool withArg = false)
+        // With an argument, an overload whose parameter takes the argument's type comes first (as SendMessage picks).
+        internal static MethodInfo FindMethod(Type t, string name, bool withArg = false, Type argType = null)
         {
             if (!methods.TryGetValue(t, out var map)) methods[t] = map = new Dictionary<string, MethodInfo>();
-            var key = withArg ? name + "/1" : name;
+            var key = withArg ? name + "/1/" + argType : name;
             if (map.TryGetValue(key, out var m)) return m;
             for (var bt = t; bt != null && m == null; bt = bt.BaseType)
                 m = bt.GetMethods(Flags).Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition)
-                    .OrderBy(x => x.GetParameters().Length == (withArg ? 1 : 0) ? 0 : 1).FirstOrDefault();
+                    .OrderBy(x => x.GetParameters().Length == (withArg ? 1 : 0) ? 0 : 1)
+                    .ThenBy(x => argType != null && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsAssignableFrom(argType) ? 0 : 1).FirstOrDefault();
             return map[key] = m;
         }
 
@@ -50,7 +52,7 @@ namespace UnityEngine
         {
             var mb = c as MonoBehaviour;
             if (mb == null || c.destroyed) return false;
-            var m = FindMethod(c.GetType(), name, arg != null);
+            var m = FindMethod(c.GetType(), name, arg != null, arg?.GetType());
             if (m == null) return false;
             if (Call(c, m, arg) is IEnumerator e && c.gameObject.activeInHierarchy) mb.StartCoroutine(e);
             return true;

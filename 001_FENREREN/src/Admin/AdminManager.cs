@@ -381,9 +381,9 @@ namespace FENREREN.Admin{
 				bool keysPass = true;
 
 				// A separate RestClient with no token providers is used, so these requests do not
-				// depend on the credentials being checked. It is given mQueue, which is null in
-				// context mode.
-				RestClient mRestClient = new RestClient(FENRERENMain.PlatformServer, mQueue);
+				// depend on the credentials being checked. It runs on the context or the queue,
+				// whichever this manager was made with.
+				RestClient mRestClient = mContext != null ? new RestClient(FENRERENMain.PlatformServer, mContext) : new RestClient(FENRERENMain.PlatformServer, mQueue);
 
 				if (!String.IsNullOrEmpty(appProfile.AppId) && !String.IsNullOrEmpty(appProfile.AppSecret)) {
 					Dictionary<string, object> requestParams = new Dictionary<string, object>();

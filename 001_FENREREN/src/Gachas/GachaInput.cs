@@ -220,18 +220,16 @@ namespace FENREREN.Gachas
 				// timestamp is strictly newer. Equal timestamps use the cache.
 				if(updatedDate == null || GachasManager.Instance.GachaInputStoreById.Count == 0 || error != null || date == null || DateTime.Compare((DateTime)date,(DateTime)updatedDate) > 0){
 					GachasManager.Instance.GetAllGachasProducts((allGachaInputs, getAllError) =>{
-						// A null list from the fetch is treated as "nothing newer". The local
-						// timestamp is moved to the server date so the next call can use the
-						// cache.
-						if(allGachaInputs == null){
-							//We did not get an update, that must mean that our information is right
+						// Stamped only when the fetch succeeded, as Gacha.GetAll does, so the next
+						// call can use the cache.
+						if(allGachaInputs != null){
 							GachasManager.Instance.UpdateGachaInputLastUpdatedTime(date);
 						}
 						// The result is always built from the cache after the fetch, not from the
 						// fetched list itself.
 						var gachaInputlist = new List<GachaInput>(GetAllCachedById().Values);
 						if(callback != null){
-							callback(gachaInputlist, gachaInputlist == null ? getAllError : null);
+							callback(gachaInputlist, allGachaInputs == null ? getAllError : null);
 						}
 					});
 				}else{

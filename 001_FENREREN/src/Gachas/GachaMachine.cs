@@ -54,8 +54,8 @@ namespace FENREREN.Gachas
 				List<string> gachaIds = null;
 				if(error == null){
 					// Each resource must have an "_id" dictionary holding "$oid". A missing key
-					// throws KeyNotFoundException inside the callback.
-					gachaIds = GetGachaProvisionedIds(resources);
+					// throws KeyNotFoundException inside the callback; an empty reply gives an empty list.
+					gachaIds = resources == null ? new List<string>() : GetGachaProvisionedIds(resources);
 				}
 				if(callback != null){
 					// On success the list can be empty. On error it is null.

@@ -77,10 +77,11 @@ namespace FENREREN.InAppPurchase
 							if (getAllError == null)
 								InAppPurchaseManager.Instance.UpdateLastUpdatedTime(date);
 
-							// The cache is read whether or not the fetch succeeded.
+							// The cache is read whether or not the fetch succeeded; a failed fetch
+							// passes its error along.
 							var result = Store.GetAllCached();
 							if (callback != null)
-								callback(result, result == null ? getAllError : null);
+								callback(result, getAllError);
 						});
 					}
 				});

@@ -44,8 +44,9 @@ namespace FENREREN.LocalNotifications
 
         internal void SubscribeGroupMonitorService()
         {
-            // This runs from both OnPlatformStart and OnApplicationResume, so the handler is
-            // registered at startup and again on every resume.
+            // This runs from both OnPlatformStart and OnApplicationResume; the handler is taken
+            // off first, so it stays registered once however often this runs.
+            GroupMonitorServiceHandler.Instance.Unsubscribe("SCHEDULE_LOCAL_NOTIFICATIONS", this.ScheduleNotifications);
             GroupMonitorServiceHandler.Instance.Subscribe("SCHEDULE_LOCAL_NOTIFICATIONS", this.ScheduleNotifications);
         }
 

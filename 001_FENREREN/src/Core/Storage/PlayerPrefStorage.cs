@@ -54,9 +54,9 @@ namespace FENREREN.Core.Storage
 
         public override bool HasKey(string key)
         {
-            // Suffixes for int, float and string entries; a key counts as present if any typed
-            // variant exists.
-            string[] types = new string[] { "I", "F", "S" };
+            // Suffixes for int, float, string and object entries; a key counts as present if any
+            // typed variant exists.
+            string[] types = new string[] { "I", "F", "S", "O" };
             for (int i = 0; i < types.Length; ++i)
             {
                 if (PlayerPrefs.HasKey(key + types[i])) {

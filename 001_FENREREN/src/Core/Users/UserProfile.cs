@@ -84,8 +84,12 @@ namespace FENREREN.Core.Users
         {
             UserManager.Instance.GetProfileInternal(IdentityId, Id, includeCustom, (serverInfo, error) =>
             {         
-                Initialize(serverInfo.ResourceData);
-                User.SaveCurrentToCache();
+                // A failed or empty fetch leaves the profile as it was.
+                if (serverInfo != null)
+                {
+                    Initialize(serverInfo.ResourceData);
+                    User.SaveCurrentToCache();
+                }
                 if (callback != null)
                 {
                     callback(this, error);
@@ -105,7 +109,7 @@ namespace FENREREN.Core.Users
 
             UserManager.Instance.UpdateUser(this, (profile, error) =>
             {
-                if (error != null)
+                if (error == null)
                 {
                     User.SaveCurrentToCache();
                 }

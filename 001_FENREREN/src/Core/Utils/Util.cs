@@ -45,11 +45,9 @@ namespace FENREREN.Core.Utils
 					}
 				//Cast DateTime to our compatible format
 				}else if(type == typeof(DateTime)){
-					// The single "d" means the day has no leading zero, for example
-					// 2024-03-5T08:09:10.123Z. The trailing Z is a literal and does not convert
-					// the time.
-					var format = "yyyy-MM-dTHH:mm:ss.fffZ";
-					ret = ((DateTime)o).ToString(format);
+					// ISO 8601 in UTC, for example 2024-03-05T08:09:10.123Z.
+					var format = "yyyy-MM-ddTHH:mm:ss.fffZ";
+					ret = ((DateTime)o).ToUniversalTime().ToString(format);
 				}
 			}
 			return ret;

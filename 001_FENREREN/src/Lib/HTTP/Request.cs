@@ -98,6 +98,11 @@ namespace FENREREN.Lib.HTTP
                     body.Write(bytes, 0, bytes.Length);
                 }
             }
+            else if (method == "POST" || method == "PUT")
+            {
+                // A request without a body still says so (an empty POST, such as the cloud store's login).
+                request.ContentLength = 0;
+            }
             HttpWebResponse reply;
             try
             {

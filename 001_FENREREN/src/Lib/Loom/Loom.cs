@@ -38,7 +38,8 @@ namespace FENREREN.Lib.Loom
         public static void RunAsync(Action action)
         {
             Initialize();
-            ThreadPool.QueueUserWorkItem(state => action());
+            // As in the Unity player, an exception thrown by the work is logged and does not end the app.
+            ThreadPool.QueueUserWorkItem(state => { try { action(); } catch (Exception e) { Debug.LogException(e); } });
         }
 
         private void Update()

@@ -34,6 +34,7 @@ namespace LORVINOR.Base
         public string AndroidIABAppKey
         {
             get { return androidIABAppKey; }
+            set { androidIABAppKey = value; }
         }
     }
 }

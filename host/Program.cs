@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+    /// <summary>
+    /// The start: Host.exe [--server URL] [--log FILE]. The server URL (also env LORVINOR_SERVER; default
+    /// http://127.0.0.1:8080/) is where the SDK, the CDN, the cloud data store and the time source are.
+    /// Boots the game to the world map, then runs the player loop and reads commands from standard input:
+    /// tap NAME|PATH, press NAME|PATH, drag X,Y,Z X,Y,Z, wait [SECONDS], show [NAME|PATH], labels, quit.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string server = Environment.GetEnvironmentVariable("LORVINOR_SERVER") ?? "http://127.0.0.1:8080/";
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--server") server = args[i + 1];
+                if (args[i] == "--log") UnityEngine.Debug.writer = new StreamWriter(args[i + 1], false) { AutoFlush = true };
+            }
+            Game.Configure(server);
+
+            BlockingCollection<string> input = new BlockingCollection<string>();
+            new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Add(line); input.CompleteAdding(); }) { IsBackground = true }.Start();
+
+            Console.WriteLine(Game.Boot() ? "world map" : Game.AlertShown ? "alert: " + Game.Alert : "not on the world map yet");
+            Console.Write(Game.Labels());
+            while (!Frames.Quitted)
+            {
+                string line;
+                if (!input.TryTake(out line, 20))
+                {
+                    if (input.IsCompleted) break;
+                    Frames.Step();
+                    continue;
+                }
+                string[] words = line.Trim().Split(new[] { ' ' }, 2);
+                string arg = words.Length > 1 ? words[1].Trim() : null;
+                switch (words[0])
+                {
+                    case "": break;
+                    case "tap": Console.WriteLine(Game.Tap(arg) ? "tapped " + arg : "no active object " + arg); break;
+                    case "press": Console.WriteLine(Game.Press(arg) ? "pressed " + arg : "no active object " + arg); break;
+                    case "drag":
+                        string[] points = arg.Split(' ');
+                        Game.Drag(Point(points[0]), Point(points[1]));
+                        Console.WriteLine("dragged");
+                        break;
+                    case "wait": Game.Wait(arg == null ? 1 : float.Parse(arg, CultureInfo.InvariantCulture)); Console.WriteLine("waited"); break;
+                    case "show": Console.Write(Game.Show(arg)); break;
+                    case "labels": Console.Write(Game.Labels()); break;
+                    case "quit": Frames.Quit(); break;
+                    default: Console.WriteLine("commands: tap NAME|PATH, press NAME|PATH, drag X,Y,Z X,Y,Z, wait [SECONDS], show [NAME|PATH], labels, quit"); break;
+                }
+                if (Game.AlertShown) Console.WriteLine("alert: " + Game.Alert);
+            }
+            Frames.Quit();
+            Console.WriteLine("quit");
+            return 0;
+        }
+
+        static UnityEngine.Vector3 Point(string text)
+        {
+            float[] v = Array.ConvertAll(text.Split(','), x => float.Parse(x, CultureInfo.InvariantCulture));
+            return new UnityEngine.Vector3(v[0], v[1], v[2]);
+        }
+    }
+}
