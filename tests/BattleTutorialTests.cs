@@ -6,6 +6,7 @@ using PF.Localization;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static Player;
 
 /// <summary>
 /// The battle tutorial (issue 11): a new player's first level 0-1 goes to TutorialBattleScene, where the feeding
@@ -13,21 +14,6 @@ using Xunit;
 /// </summary>
 public class BattleTutorialTests
 {
-    static void Boot()
-    {
-        Frames.Reset();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "bt-" + Guid.NewGuid().ToString("N")));
-        StandInServer.Start();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
-        Assert.True(Game.Boot(), Why());
-    }
-
-    static string Why()
-    {
-        return Game.Alert ?? Application.loadedLevelName + "\n" + Game.Labels();
-    }
-
     /// <summary>The player's taps on the map: the PVE cube, region 0 (the tutorial's), its first waypoint; the preview opens.</summary>
     static GamePreviewController OpenTutorialLevel()
     {
@@ -45,7 +31,7 @@ public class BattleTutorialTests
     [Fact]
     public void ANewPlayersFirstLevelIsTheBattleTutorialThatStepsThroughFeedingToAWin()
     {
-        Boot();
+        Player.Boot("bt");
         Assert.True(OpenTutorialLevel().isTutorialOn, Why());
         Assert.True(Game.Tap("startButton"), Why());
         Assert.True(Game.WaitFor(() => Application.loadedLevelName == "TutorialBattleScene" && FeedingTutorialManager.instance != null && SlingGameManager.instance != null && SlingGameManager.instance.currentField != null, 30), Why());

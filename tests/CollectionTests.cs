@@ -31,14 +31,7 @@ public class CollectionTests
 
     private static void Boot(params string[] assets)
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "collection-" + Guid.NewGuid().ToString("N")));
-        StandInServer.Start();
-        Frames.Reset();
-        // A new app process: no listener of the last test's (destroyed, never told) objects.
-        MessengerInternal.eventTable.Clear();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
-        Assert.True(Game.Boot(), Game.Alert ?? "not on the world map");
+        Player.Boot("collection");
         profile = UserCore.Instance.mUser.Profiles.Current.Id;
         foreach (string asset in assets)
         {

@@ -16,15 +16,14 @@ using Xunit;
 /// </summary>
 public class GachaTests
 {
-    /// <summary>A new player on the world map, the camera at rest; then the gacha screen with its machine cards.</summary>
-    private static void OpenGachaScreen(Action beforeOpening = null)
+    /// <summary>
+    /// A new player on the world map, the camera at rest, past the gacha screen's tutorial unless asked; then the
+    /// gacha screen with its machine cards.
+    /// </summary>
+    private static void OpenGachaScreen(Action beforeOpening = null, bool tutorialDone = true)
     {
-        Frames.Reset();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "gacha-" + Guid.NewGuid().ToString("N")));
-        StandInServer.Start();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
-        Assert.True(Game.Boot(), Game.Alert);
+        Player.Boot("gacha");
+        if (tutorialDone) CustomPlayerPrefs.SetTutorial("tutorial_Gacha", 2);
         Assert.True(Game.WaitFor(() => !Game.Find("MapCamera").GetComponent<MainMenuMapCameraController>().isCameraMovingToTarget, 10));
         if (beforeOpening != null) beforeOpening();
         Assert.True(Game.Press("GachaBuilding"));
@@ -206,13 +205,13 @@ public class GachaTests
     }
 
     [Fact]
-    public void TheTutorialRevealsTheFirstOwnedBirdAndOpensTheGamePreview()
+    public void AfterTheMapTutorialTheGachaTutorialRevealsTheBirdAndThePreviewTutorialLeadsToTheBattleTutorial()
     {
-        // The tutorial data names the gacha screen's tutorial (its prefab is the host's Tutorials/Gacha_01).
-        OpenGachaScreen(() => TutorialDataManager.Instance.LoadTutorialData(new Dictionary<string, object> { { "tutorialList", new List<object> {
-            new Dictionary<string, object> { { "name", "Gacha" }, { "index", "1" }, { "parentObject", "Gacha" }, { "tutorial", new List<object> {
-                new Dictionary<string, object> { { "name", "Gacha_01" }, { "index", "0" }, { "prefabName", "Tutorials/Gacha_01" }, { "requirements", "" } } } } } } } }));
+        // The shipped tutorial data: the map's tutorial ends as the player presses the gacha building, whose screen
+        // then shows its own tutorial.
+        OpenGachaScreen(() => Assert.True(Game.WaitFor(() => GameObject.FindWithTag("Tutorial") != null, 10)), false);
 
+        Assert.Equal(2, CustomPlayerPrefs.GetTutorial("tutorial_MapTutorial"));
         Assert.Equal(new[] { "Tutorial" }, CardNames());
         TapCard("Tutorial");
         List<string> owned = OwnedIds();
@@ -225,11 +224,16 @@ public class GachaTests
         Game.Wait(1);
         Assert.Equal(30, Balance("Gem"));
         Assert.Equal(owned, OwnedIds());
-        // The reveal turned the tutorial's page; its last page ends the tutorial with the preview of level 0-1.
+        // The reveal turned the tutorial's page; its last page ends the tutorial with the preview of level 0-1,
+        // which shows its own tutorial; the start button ends that one and starts the battle tutorial.
         Assert.True(Game.Tap("Page2/NextButton"));
         Assert.True(Game.WaitFor(() => Game.Find("GamePreview_v2") != null, 5));
         Assert.Equal("Stage 0-1", Game.Find("GamePreview_v2/stageLabel").GetComponent<UILabel>().text);
-        Assert.Null(GameObject.FindWithTag("Tutorial"));
+        Assert.Equal(2, CustomPlayerPrefs.GetTutorial("tutorial_Gacha"));
+        Assert.True(Game.WaitFor(() => GameObject.FindWithTag("Tutorial") != null && Game.Find("startButton") != null, 10), Game.Show());
+        Assert.True(Game.Tap("startButton"));
+        Assert.True(Game.WaitFor(() => Application.loadedLevelName == "TutorialBattleScene", 30), Game.Alert);
+        Assert.Equal(2, CustomPlayerPrefs.GetTutorial("tutorial_GamePreview_v2"));
     }
 
     [Fact]

@@ -8,6 +8,7 @@ using PF.Localization;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static Player;
 
 /// <summary>
 /// The world map, level pick, team, heal and the PVE sling battle with its results, from the program's start in
@@ -18,12 +19,7 @@ public class PveTests
 {
     static void Boot()
     {
-        Frames.Reset();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "pve-" + Guid.NewGuid().ToString("N")));
-        StandInServer.Start();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
-        Assert.True(Game.Boot(), Why());
+        Player.Boot("pve");
         Assert.True(Game.WaitFor(() => CurrencyCore.Instance.balanceDict.ContainsKey("Gem") && Team().Count == 3));
         UserCustomData.Instance.SetProgressionLevelDictionary(1, 1, true);
     }
@@ -65,40 +61,6 @@ public class PveTests
         Assert.True(Game.Tap("startButton"), Why());
         Assert.True(Game.WaitFor(() => Application.loadedLevelName == "BaseBattleSceneSling" && SlingGameManager.instance != null && SlingGameManager.instance.state == SlingGameState.PET_PICKER, 30), Why());
         return SlingGameManager.instance;
-    }
-
-    /// <summary>Drags the sling pet down-left by (2, 2) and lets go; the launch velocity, once the pet flies.</summary>
-    static Vector2 Sling(SlingGameManager battle)
-    {
-        Vector3 from = battle.sling.transform.position;
-        Pointer.DragWorld(from, from + new Vector3(-2, -2, 0));
-        for (int i = 0; i < 30 && battle.state == SlingGameState.SHOOTING; i++) Frames.Step();
-        return battle.sling.GetComponent<Rigidbody2D>().velocity;
-    }
-
-    /// <summary>Plays as a player: picks the first living pet when asked, slings whenever the pet waits in its bubble.</summary>
-    static void Play(SlingGameManager battle, Func<bool> until, float maxGameSeconds = 900)
-    {
-        float end = Time.time + maxGameSeconds;
-        while (!until() && Time.time < end)
-        {
-            Assert.False(Game.AlertShown, Why());
-            if (battle.state == SlingGameState.PET_PICKER)
-            {
-                for (int i = 1; i <= 3; i++) Game.Tap("PickPet" + i);
-            }
-            else if (battle.state == SlingGameState.SHOOTING && battle.GetActivePetObj().activeSelf && !Pointer.Pending)
-            {
-                Sling(battle);
-            }
-            Frames.Step();
-        }
-        Assert.True(until(), Why());
-    }
-
-    static string Why()
-    {
-        return Game.Alert ?? Application.loadedLevelName + "\n" + Game.Labels();
     }
 
     static string Label(string path)

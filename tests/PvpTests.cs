@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using PF.Localization;
 using Xunit;
+using static Player;
 
 /// <summary>
 /// PVP from the program's start in the host: the match (Photon stand-in: nobody else comes, so the game falls back to a
@@ -16,18 +17,8 @@ public class PvpTests
 {
     static void Boot()
     {
-        Frames.Reset();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "pvp-" + Guid.NewGuid().ToString("N")));
-        StandInServer.Start();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
-        Assert.True(Game.Boot(), Why());
+        Player.Boot("pvp");
         Assert.True(Game.WaitFor(() => CurrencyCore.Instance.balanceDict.ContainsKey("PVP_Token") && ((List<object>)UserCustomData.Instance.teamsList[0]).Count == 3));
-    }
-
-    static string Why()
-    {
-        return Game.Alert ?? Application.loadedLevelName + "\n" + Game.Labels();
     }
 
     static string Label(string path)
@@ -43,27 +34,6 @@ public class PvpTests
         Assert.True(Game.WaitFor(() => Game.Find("playerRating") != null && Label("playerRating") != "", 30), Why());
         Assert.True(Game.Tap("joinButton"));
         return Game.Find("MatchakingController").GetComponent<MatchmakingController>();
-    }
-
-    /// <summary>Plays as a player: picks the first living pet when asked, slings whenever the pet waits in its bubble.</summary>
-    static void Play(SlingGameManager battle, Func<bool> until, float maxGameSeconds = 900)
-    {
-        float end = Time.time + maxGameSeconds;
-        while (!until() && Time.time < end)
-        {
-            Assert.False(Game.AlertShown, Why());
-            if (battle.state == SlingGameState.PET_PICKER)
-            {
-                for (int i = 1; i <= 3; i++) Game.Tap("PickPet" + i);
-            }
-            else if (battle.state == SlingGameState.SHOOTING && battle.GetActivePetObj().activeSelf && !Pointer.Pending)
-            {
-                Vector3 from = battle.sling.transform.position;
-                Pointer.DragWorld(from, from + new Vector3(-2, -2, 0));
-            }
-            Frames.Step();
-        }
-        Assert.True(until(), Why());
     }
 
     /// <summary>Writes the player's PVP record to the cloud data store through the game's BaaSManager.</summary>

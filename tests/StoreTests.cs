@@ -20,13 +20,7 @@ public class StoreTests
 {
     private static void Boot()
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N")));
-        StandInServer.Start();
-        Frames.Reset();
-        MessengerInternal.eventTable.Clear();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
-        Assert.True(Game.Boot(), Game.Alert ?? "not on the world map");
+        Player.Boot("store");
         Game.Wait(1);
     }
 

@@ -80,7 +80,7 @@ public class TutorialTests : IDisposable
         Assert.True(AndroidBackButton.Instance.backButtonEnabled);
         Assert.Equal(2, CustomPlayerPrefs.GetTutorial("tutorial_MapTutorial"));
         Assert.True(Game.WaitFor(() => Rows("User").Any(r => r["objectId"].ToString() == record["objectId"].ToString() && r.ContainsKey("Tutorials")), 10));
-        Assert.Equal(new object[] { "MapTutorial,2" }, (List<object>)Rows("User").Single(r => r["objectId"].ToString() == record["objectId"].ToString())["Tutorials"]);
+        Assert.Equal(new object[] { "MapTutorial,2", "Gacha,0", "GamePreview_v2,0" }, (List<object>)Rows("User").Single(r => r["objectId"].ToString() == record["objectId"].ToString())["Tutorials"]);
 
         // The next start resumes past it.
         Frames.Quit();

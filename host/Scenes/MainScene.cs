@@ -72,8 +72,14 @@ namespace Host.SceneBuilders
                 Button(page.transform.Find("NextButton").gameObject, tutorial, "NextButtonPressed");
                 // The prefab holds just these scripts: it must not take on the special-case scripts that
                 // LoadedTutorialManager asks for (a gacha or game-preview tutorial), as a placeholder would.
-                typeof(GameObject).GetField("placeholder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(tutorial, false);
+                Plain(tutorial);
             });
+        }
+
+        /// <summary>Makes a prefab hold just the scripts given it, not take on any asked of it as a placeholder would.</summary>
+        static void Plain(GameObject prefab)
+        {
+            typeof(GameObject).GetField("placeholder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(prefab, false);
         }
 
         /// <summary>A map node's inspector values: what a tap on it opens, the bundle of the map it opens, where it stands.</summary>
@@ -162,6 +168,16 @@ namespace Host.SceneBuilders
                 // The team pager: the arrows page between the complete teams.
                 Button(controller.aMyPetScrollPanel.rightButton, controller.aMyPetScrollPanel.gameObject, "RightButtonPressed");
                 Button(controller.aMyPetScrollPanel.leftButton, controller.aMyPetScrollPanel.gameObject, "LeftButtonPressed");
+                // The preview's tutorial container (tutorial data parentObject "GamePreview_v2"); its prefab
+                // Tutorials/GamePreview_01 has one page, ended by the start button.
+                preview.AddComponent<TutorialLoadingScript>();
+            });
+            Prefabs.Register("Tutorials/GamePreview_01", tutorial =>
+            {
+                tutorial.tag = "Tutorial";
+                tutorial.AddComponent<GamePreviewTutorial_01_script>();
+                tutorial.AddComponent<LoadedTutorialManager>().tutorialObjects = new[] { tutorial.transform.Find("Page1").gameObject };
+                Plain(tutorial);
             });
             Prefabs.Register("PetScrollCell", cell =>
             {
