@@ -44,10 +44,7 @@ public class LaunchTests : IDisposable
     /// <summary>A fresh engine (as a new app process) on the test's own device storage.</summary>
     private void Start(string server)
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
-        Frames.Reset();
-        Game.Root = StandInServer.Root;
-        Game.Configure(server);
+        Player.Start(persistent, server);
     }
 
     /// <summary>The data files and the preloaded "sprite" bundle fetched from the CDN, in order.</summary>

@@ -11,15 +11,21 @@ using Xunit;
 /// </summary>
 public static class Player
 {
-    /// <summary>A new app process (no listener of the last test's objects) on a new device, booted to the world map.</summary>
-    public static void Boot(string device)
+    /// <summary>A new app process (no listener of the last test's objects) on the device whose data folder is given, set to use server.</summary>
+    public static void Start(string device, string server)
     {
         Frames.Reset();
         MessengerInternal.eventTable.Clear();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), device + "-" + Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", device);
         StandInServer.Start();
         Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
+        Game.Configure(server);
+    }
+
+    /// <summary>A new app process on a new device (its folder named after device), booted to the world map.</summary>
+    public static void Boot(string device)
+    {
+        Start(Path.Combine(Path.GetTempPath(), device + "-" + Guid.NewGuid().ToString("N")), StandInServer.Url);
         Assert.True(Game.Boot(), Why());
     }
 

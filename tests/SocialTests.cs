@@ -22,15 +22,11 @@ public class SocialTests
     /// fbUser "id:First Last" is who Facebook signs in, fbFriends that user's friends.</summary>
     static string Boot(string fbUser = null, string fbFriends = null, string device = null)
     {
-        Frames.Reset();
         SignOutOfFacebook();
         FBSettings.StandInUser = fbUser;
         FBSettings.StandInFriends = fbFriends;
         device = device ?? Path.Combine(Path.GetTempPath(), "social-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", device);
-        StandInServer.Start();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
+        Player.Start(device, StandInServer.Url);
         // The friends' photos come from a host that the code names: this machine's server answers instead.
         WebRequest.RegisterPrefix("https://graph.facebook.com/", new ToServer());
         Assert.True(Game.Boot(), Game.Alert);

@@ -39,11 +39,7 @@ public class TutorialTests : IDisposable
     /// <summary>A fresh engine (a new app process) on the test's own device storage.</summary>
     private void Start()
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
-        Frames.Reset();
-        MessengerInternal.eventTable.Clear();
-        Game.Root = StandInServer.Root;
-        Game.Configure(StandInServer.Url);
+        Player.Start(persistent, StandInServer.Url);
     }
 
     private static void BootToMap()
@@ -91,6 +87,12 @@ public class TutorialTests : IDisposable
         Assert.Null(Game.Find("StorySkipButton"));
     }
 
+    /// <summary>The config the game reads (the local file's and the CDN's values), for a test to name its own pages in.</summary>
+    private static Dictionary<string, object> Config()
+    {
+        return (Dictionary<string, object>)typeof(ConfigDataManager).GetField("configData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ConfigDataManager.Instance);
+    }
+
     private static string Page(string name)
     {
         return StandInServer.Url + "cdn/2/announcements/" + name;
@@ -103,7 +105,7 @@ public class TutorialTests : IDisposable
     {
         BootToMap();
         // The config names two pages: the first within its time window, the second without options.
-        Dictionary<string, object> config = (Dictionary<string, object>)typeof(ConfigDataManager).GetField("configData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ConfigDataManager.Instance);
+        Dictionary<string, object> config = Config();
         config["announcement_urls"] = Page("welcome.html") + "," + Page("news.html");
         config["announcement_options"] = new Dictionary<string, object> { { Page("welcome.html"), new Dictionary<string, object> {
             { "start_time", DateTime.UtcNow.AddDays(-1).ToString("o") }, { "end_time", DateTime.UtcNow.AddDays(1).ToString("o") }, { "total_open_count", "3" } } } };
@@ -263,7 +265,7 @@ public class TutorialTests : IDisposable
     [Fact]
     public void AnnouncementsShowWithinTheirWindowAfterTheirIntervalAndUpToTheirCount()
     {
-        Dictionary<string, object> config = (Dictionary<string, object>)typeof(ConfigDataManager).GetField("configData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ConfigDataManager.Instance);
+        Dictionary<string, object> config = Config();
         string[] ids = Enumerable.Range(1, 8).Select(i => Page("news.html") + "?id=" + i).ToArray();
         Func<double, double, Dictionary<string, object>> window = (fromDays, toDays) => new Dictionary<string, object> {
             { "start_time", DateTime.UtcNow.AddDays(fromDays).ToString("o") }, { "end_time", DateTime.UtcNow.AddDays(toDays).ToString("o") } };

@@ -72,14 +72,8 @@ namespace Host.SceneBuilders
                 Button(page.transform.Find("NextButton").gameObject, tutorial, "NextButtonPressed");
                 // The prefab holds just these scripts: it must not take on the special-case scripts that
                 // LoadedTutorialManager asks for (a gacha or game-preview tutorial), as a placeholder would.
-                Plain(tutorial);
+                Prefabs.Plain(tutorial);
             });
-        }
-
-        /// <summary>Makes a prefab hold just the scripts given it, not take on any asked of it as a placeholder would.</summary>
-        static void Plain(GameObject prefab)
-        {
-            typeof(GameObject).GetField("placeholder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(prefab, false);
         }
 
         /// <summary>A map node's inspector values: what a tap on it opens, the bundle of the map it opens, where it stands.</summary>
@@ -177,7 +171,7 @@ namespace Host.SceneBuilders
                 tutorial.tag = "Tutorial";
                 tutorial.AddComponent<GamePreviewTutorial_01_script>();
                 tutorial.AddComponent<LoadedTutorialManager>().tutorialObjects = new[] { tutorial.transform.Find("Page1").gameObject };
-                Plain(tutorial);
+                Prefabs.Plain(tutorial);
             });
             Prefabs.Register("PetScrollCell", cell =>
             {

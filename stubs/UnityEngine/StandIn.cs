@@ -120,6 +120,8 @@ namespace UnityEngine.StandIn
         internal static readonly Dictionary<string, Action<GameObject>> fills = new Dictionary<string, Action<GameObject>>();
         /// <summary>When the code loads the prefab at path, fill gets the blank prefab object (not in the scene, no Awake) to add components and set their fields.</summary>
         public static void Register(string path, Action<GameObject> fill) { fills[path] = fill; }
+        /// <summary>Makes a prefab hold just the scripts given it, not take on any asked of it as a placeholder would.</summary>
+        public static void Plain(GameObject prefab) { prefab.placeholder = false; }
     }
 
     /// <summary>Scene registry: the host names, for each scene the code loads, a builder of its root objects.</summary>
