@@ -94,6 +94,7 @@ namespace Host
                     part.transform.parent = spinner.loadingCamera.transform;
                 }
                 spinner.buttonTitle.transform.parent = spinner.buttonObject.transform;
+                Host.SceneBuilders.MainScene.Button(spinner.buttonObject, g, "ButtonPressed");
             });
             // The loading spinner's pet atlases in the "Sprite" bundle: each holds one blank sprite of its own name.
             for (int i = 1; i < 10; i++)
@@ -153,17 +154,31 @@ namespace Host
             return Frames.RunUntil(condition, maxSeconds);
         }
 
-        /// <summary>The active object named name, or at the path "Root/Child/..." (the last match when several share a name).</summary>
+        /// <summary>
+        /// The active object named name, or at the path "Root/Child/..." (the last match when several share a name);
+        /// "NAME#N" is the n-th match (1-based, in hierarchy order).
+        /// </summary>
         public static GameObject Find(string nameOrPath)
         {
-            return ActiveObjects().LastOrDefault(g => g.name == nameOrPath || PathOf(g) == nameOrPath || PathOf(g).EndsWith("/" + nameOrPath));
+            int hash = nameOrPath.LastIndexOf('#'), n = 0;
+            bool nth = hash > 0 && int.TryParse(nameOrPath.Substring(hash + 1), out n);
+            string key = nth ? nameOrPath.Substring(0, hash) : nameOrPath;
+            List<GameObject> matches = ActiveObjects().Where(g => g.name == key || PathOf(g) == key || PathOf(g).EndsWith("/" + key)).ToList();
+            return nth ? matches.ElementAtOrDefault(n - 1) : matches.LastOrDefault();
         }
 
-        /// <summary>Taps the object: NGUI sends it OnClick. False when no such active object exists.</summary>
+        /// <summary>True when the object's collider is off: NGUI sends it no taps (a UIButton with isEnabled false).</summary>
+        public static bool Disabled(GameObject g)
+        {
+            Collider collider = g.GetComponents<Collider>().FirstOrDefault();
+            return collider != null && !collider.enabled;
+        }
+
+        /// <summary>Taps the object: NGUI sends it OnClick. False when no such active object exists, or it is disabled.</summary>
         public static bool Tap(string nameOrPath)
         {
             GameObject target = Find(nameOrPath);
-            if (target == null) return false;
+            if (target == null || Disabled(target)) return false;
             target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
             Frames.Step();
             return true;
@@ -185,6 +200,39 @@ namespace Host
         {
             UnityEngine.StandIn.Pointer.DragWorld(from, to);
             Frames.Run(0.2f);
+        }
+
+        /// <summary>NGUI's long press and drag of the named object to a screen point (see the other Drag); false when no such active object.</summary>
+        public static bool Drag(string nameOrPath, Vector2 screen)
+        {
+            GameObject target = Find(nameOrPath);
+            if (target == null) return false;
+            Drag(target, screen);
+            return true;
+        }
+
+        /// <summary>
+        /// NGUI's long press and drag: OnPress(true) to the object with one touch down on it, held still for more than
+        /// half a second, the touch moved to the screen point, then OnPress(false) and the touch lifted.
+        /// </summary>
+        public static void Drag(GameObject target, Vector2 screen)
+        {
+            target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            UnityEngine.StandIn.Pointer.Press(UnityEngine.StandIn.Pointer.WorldToScreen(target.transform.position));
+            Frames.Run(0.6f);
+            UnityEngine.StandIn.Pointer.Move(screen);
+            Frames.Run(0.1f);
+            target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+            UnityEngine.StandIn.Pointer.Release();
+            Frames.Run(0.1f);
+        }
+
+        /// <summary>A key pressed and released (e.g. Android's back button, KeyCode.Escape), over two frames.</summary>
+        public static void Key(KeyCode key)
+        {
+            Keys.Tap(key);
+            Frames.Step();
+            Frames.Step();
         }
 
         /// <summary>Every active object under the scene roots, in hierarchy order.</summary>
@@ -210,7 +258,7 @@ namespace Host
             return g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
         }
 
-        /// <summary>The active objects (under the one named under, if given), one a line: path, and the text of its UILabel.</summary>
+        /// <summary>The active objects (under the one named under, if given), one a line: path, the text of its UILabel, and "(disabled)" when it takes no taps.</summary>
         public static string Show(string under = null)
         {
             GameObject top = string.IsNullOrEmpty(under) ? null : Find(under);
@@ -222,6 +270,7 @@ namespace Host
                 UILabel label = g.GetComponents<UILabel>().FirstOrDefault();
                 text.Append(path);
                 if (label != null) text.Append(" \"").Append(label.text).Append('"');
+                if (Disabled(g)) text.Append(" (disabled)");
                 text.Append('\n');
             }
             return text.ToString();

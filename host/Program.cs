@@ -11,7 +11,8 @@ namespace Host
     /// The start: Host.exe [--server URL] [--log FILE]. The server URL (also env LORVINOR_SERVER; default
     /// http://127.0.0.1:8080/) is where the SDK, the CDN, the cloud data store and the time source are.
     /// Boots the game to the world map, then runs the player loop and reads commands from standard input:
-    /// tap NAME|PATH, press NAME|PATH, drag X,Y,Z X,Y,Z, wait [SECONDS], show [NAME|PATH], labels, quit.
+    /// tap NAME|PATH, press NAME|PATH, drag X,Y,Z X,Y,Z, drag NAME X,Y, wait [SECONDS], show [NAME|PATH], labels,
+    /// pause, resume, key NAME, quit. NAME#N is the n-th active object of that name (1-based, hierarchy order).
     /// </summary>
     public static class Program
     {
@@ -44,18 +45,33 @@ namespace Host
                 switch (words[0])
                 {
                     case "": break;
-                    case "tap": Console.WriteLine(Game.Tap(arg) ? "tapped " + arg : "no active object " + arg); break;
+                    case "tap": Console.WriteLine(Game.Tap(arg) ? "tapped " + arg : Game.Find(arg) != null ? "disabled " + arg : "no active object " + arg); break;
                     case "press": Console.WriteLine(Game.Press(arg) ? "pressed " + arg : "no active object " + arg); break;
                     case "drag":
                         string[] points = arg.Split(' ');
+                        if (points[1].Split(',').Length == 2)
+                        {
+                            // drag NAME X,Y: NGUI's long press on the object, the touch moved to the screen point, released.
+                            float[] xy = Array.ConvertAll(points[1].Split(','), x => float.Parse(x, CultureInfo.InvariantCulture));
+                            Console.WriteLine(Game.Drag(points[0], new UnityEngine.Vector2(xy[0], xy[1])) ? "dragged " + points[0] : "no active object " + points[0]);
+                            break;
+                        }
                         Game.Drag(Point(points[0]), Point(points[1]));
                         Console.WriteLine("dragged");
                         break;
+                    case "pause": Frames.Pause(true); Console.WriteLine("paused"); break;
+                    case "resume": Frames.Pause(false); Console.WriteLine("resumed"); break;
+                    case "key":
+                        UnityEngine.KeyCode key;
+                        if (!Enum.TryParse(arg, true, out key)) goto default;
+                        Game.Key(key);
+                        Console.WriteLine("key " + key);
+                        break;
                     case "wait": Game.Wait(arg == null ? 1 : float.Parse(arg, CultureInfo.InvariantCulture)); Console.WriteLine("waited"); break;
-                    case "show": Console.Write(Game.Show(arg)); break;
+                    case "show": Console.Write(arg != null && Game.Find(arg) == null ? "no active object " + arg + "\n" : Game.Show(arg)); break;
                     case "labels": Console.Write(Game.Labels()); break;
                     case "quit": Frames.Quit(); break;
-                    default: Console.WriteLine("commands: tap NAME|PATH, press NAME|PATH, drag X,Y,Z X,Y,Z, wait [SECONDS], show [NAME|PATH], labels, quit"); break;
+                    default: Console.WriteLine("commands: tap NAME|PATH, press NAME|PATH, drag X,Y,Z X,Y,Z, drag NAME X,Y, wait [SECONDS], show [NAME|PATH], labels, pause, resume, key NAME, quit (NAME#N: the n-th of that name)"); break;
                 }
                 if (Game.AlertShown) Console.WriteLine("alert: " + Game.Alert);
             }

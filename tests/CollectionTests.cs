@@ -88,25 +88,18 @@ public class CollectionTests
 
     private static bool Enabled(string button) { return Game.Find(button).GetComponent<Collider>().enabled; }
 
-    /// <summary>A long press on a cell, the finger moved to the world point, then lifted (NGUI's OnPress).</summary>
-    private static void Drag(GameObject cell, Vector3 world)
+    /// <summary>A long press on a cell dragged to a point of the 960x640 screen (the host's drag NAME X,Y).</summary>
+    private static void Drag(GameObject cell, Vector2 screen)
     {
-        cell.SendMessage("OnPress", true);
-        // ButtonCopyReaction puts the copy at (root width * x / Screen.width, 1280 * y / Screen.height) in the Panel.
-        Pointer.Press(new Vector2(world.x * 640f * Screen.width / UIPositionHelpUtil.GetScreenWidth(), world.y * 640f * Screen.height / 1280f));
-        Game.Wait(1);
-        cell.SendMessage("OnPress", false);
-        Pointer.Release();
+        Game.Drag(cell, screen);
         Game.Wait(0.5f);
     }
 
-    private static readonly Vector3 SellBoard = new Vector3(0f, -0.5f, 0f);
+    /// <summary>On the sell board (below y 224 on the screen).</summary>
+    private static readonly Vector2 SellBoard = new Vector2(480f, 100f);
 
     /// <summary>Member slot (0-2) of the team page on screen.</summary>
-    private static Vector3 Slot(int slot)
-    {
-        return Game.ActiveObjects().Where(g => g.name == "team" + (slot + 1) + "Selection").OrderBy(g => Math.Abs(g.transform.position.x - (slot - 1) * 0.46875f)).First().transform.position;
-    }
+    private static Vector2 Slot(int slot) { return new Vector2(330f + 150f * slot, 470f); }
 
     /// <summary>The member button of the team page on screen that holds asset.</summary>
     private static GameObject Member(string asset)
@@ -267,6 +260,7 @@ public class CollectionTests
         TapTab("SellTab");
         OpenDetail("Bird");
         Assert.False(Enabled("sellButton"));
+        Assert.False(Game.Tap("sellButton"));
         Tap("closeButton");
         OpenDetail("Turtle");
         Assert.True(Enabled("sellButton"));
@@ -304,7 +298,7 @@ public class CollectionTests
         Drag(Cells("Bird")[0], SellBoard);
         Assert.Equal(2, Game.Find("SellManagementBoard(Clone)").GetComponent<SellManagerBoardScript>().sellingEntitlementList.Count);
         // At the limit a pet still comes off the board, and goes back on.
-        Drag(Game.Find("Item1"), Vector3.zero);
+        Drag(Game.Find("Item1"), new Vector2(480f, 320f));
         Assert.Equal("+50", Label("standPriceTag"));
         Drag(Cells("Turtle")[0], SellBoard);
         Tap("sellButton");
@@ -388,9 +382,26 @@ public class CollectionTests
         Drag(Member("BirdLevel1"), Slot(0));
         Assert.Equal(new[] { Id("BirdLevel1"), "yet", Id("FoxLevel1") }, Team(1));
         // Dragged out of the team onto the board area above the slots: the slot empties.
-        Drag(Member("FoxLevel1"), new Vector3(0f, 0.1f, 0f));
+        Drag(Member("FoxLevel1"), new Vector2(480f, 352f));
         Assert.Equal(new[] { Id("BirdLevel1"), "yet", "yet" }, Team(1));
         Assert.False(Cells("Fox")[0].GetComponent<CollectionCellButtonReactionHandler>().isThePetInTeam);
+    }
+
+    [Fact]
+    public void PetsDraggedIntoAnEmptyTeamAreItsMembersAtTheNextStart()
+    {
+        Open("FoxLevel1");
+        TapTab("TeamTab");
+        Tap("rightButton");
+        string[] pets = { "Fox", "Bird", "Pig" };
+        for (int slot = 0; slot < 3; slot++) Drag(Cells(pets[slot])[0], Slot(slot));
+        List<string> team = new[] { "FoxLevel1", "BirdLevel1", "PigLevel1" }.Select(asset => Id(asset)).ToList();
+        Tap("HomeButton");
+        Assert.True(Game.WaitFor(() => Game.OnWorldMap && Game.Find("CollectionScrollPanel") == null, 20), Game.Alert);
+        Frames.Quit();
+        Player.Start(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"), StandInServer.Url);
+        Assert.True(Game.Boot(), Player.Why());
+        Assert.Equal(team, Team(1));
     }
 
     [Fact]

@@ -110,6 +110,12 @@ public class GachaTests
         Assert.Equal(new[] { "icon_gem", "icon_gem" }, Cards().Select(c => c.priceIcon.spriteName));
         Assert.Equal(new[] { false, true }, Cards().Select(c => c.leftArrow.activeSelf));
         Assert.Equal(new[] { true, false }, Cards().Select(c => c.rightArrow.activeSelf));
+        // The first of the two cards (the host's tap NAME#N) opens its detail; the HUD's home (once the scene's fade-in is over) goes back to the map.
+        Assert.True(Game.Tap("GachaScrollCell(Clone)#1"));
+        Assert.True(Game.WaitFor(() => Game.Find("aGachaDetailScript/titleLabel") != null && Game.Find("aGachaDetailScript/titleLabel").GetComponent<UILabel>().text == "Standard", 5));
+        Game.Wait(1);
+        Assert.True(Game.Tap("HomeButton"));
+        Assert.True(Game.WaitFor(() => Application.loadedLevelName == "MainScene" && Game.OnWorldMap, 20), Player.Why());
     }
 
     [Fact]

@@ -118,15 +118,23 @@ public class PveTests
         Assert.True(Game.WaitFor(() => saved != null));
         Assert.Equal(pet.maxHealth.ToString(), (string)saved.GetCustom("currentHealth", null));
 
-        // Now the battle starts; pausing and quitting it goes back to the map.
+        // Now the battle starts. Back from the background it shows the pause view; the back key and the pause button
+        // pause it too, and quitting goes back to the map, where the region built again opens the preview as before.
         SlingGameManager battle = StartBattle();
-        Keys.Tap(KeyCode.Escape);
-        Frames.Step();
-        Frames.Step();
+        Frames.Pause(true);
+        Frames.Pause(false);
+        Assert.True(Game.WaitFor(() => battle.isPaused() && Game.Find("ResumeButton") != null, 5), Why());
+        Assert.True(Game.Tap("ResumeButton"), Why());
+        Assert.False(battle.isPaused());
+        Game.Key(KeyCode.Escape);
+        Assert.True(battle.isPaused());
+        Assert.True(Game.Tap("ResumeButton"), Why());
+        Assert.True(Game.Tap("pauseButton"), Why());
         Assert.True(battle.isPaused());
         Assert.True(Game.Tap("QuitButton"), Why());
         Assert.True(Game.Tap("OkButton"), Why());
         Assert.True(Game.WaitFor(() => Application.loadedLevelName == "MainScene" && Game.OnWorldMap, 20));
+        OpenLevel(1);
     }
 
     [Fact]

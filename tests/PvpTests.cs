@@ -109,6 +109,19 @@ public class PvpTests
     }
 
     [Fact]
+    public void TheSpinnersCancelEndsTheSearchAndHomeGoesBackToTheMap()
+    {
+        Boot();
+        Join();
+        Assert.True(Game.WaitFor(() => PhotonNetwork.room != null, 10), Why());
+        Assert.True(Game.Tap("buttonObject"), Why());
+        Assert.True(Game.WaitFor(() => Game.Find("joinButton") != null && !LoadingSpinner.Instance.loadingCamera.activeSelf, 5), Why());
+        Assert.Null(PhotonNetwork.room);
+        Assert.True(Game.Tap("HomeButton"), Why());
+        Assert.True(Game.WaitFor(() => Application.loadedLevelName == "MainScene" && Game.OnWorldMap, 20), Why());
+    }
+
+    [Fact]
     public void WinningAgainstTheBotRaisesRatingAndStreakAndPaysTokens()
     {
         Boot();
@@ -148,7 +161,7 @@ public class PvpTests
         Assert.Equal("2", Label("playerLosses"));
         // The HUD's home button (once the scene's fade-in is over) leads back to the map.
         Game.Wait(1);
-        Game.Find("Panel").SendMessage("HomeButtonPressed");
+        Assert.True(Game.Tap("HomeButton"), Why());
         Assert.True(Game.WaitFor(() => Application.loadedLevelName == "MainScene" && Game.OnWorldMap, 20), Why());
     }
 

@@ -58,8 +58,9 @@ public class TutorialTests : IDisposable
     public void MapTutorialShowsToANewPlayerIsKeptLocallyAndInTheCloudAndNotShownAgain()
     {
         BootToMap();
-        // A first start: the intro story with its skip button.
-        Assert.NotNull(Game.Find("StorySkipButton"));
+        // A first start: the intro story with its skip button, which ends it.
+        Assert.True(Game.Tap("StorySkipButton"));
+        Assert.Null(Game.Find("StorySkipButton"));
         // The camera reached the map and turned on the map's tutorial container: its overlay shows, the back button is off.
         Assert.True(Game.WaitFor(() => GameObject.FindWithTag("Tutorial") != null, 10), Game.Show());
         Assert.False(AndroidBackButton.Instance.backButtonEnabled);
@@ -139,8 +140,8 @@ public class TutorialTests : IDisposable
         Frames.Step();
         Assert.Null(Game.Find("__DebugPrefab"));
 
-        // The settings button opens the settings panel.
-        GameObject.Find("MainSceneController").SendMessage("SettingButtonPressed");
+        // The settings button, shown with the map, opens the settings panel.
+        Assert.True(Game.WaitFor(() => Game.Tap("SettingButton"), 10), Player.Why());
         Assert.NotNull(Game.Find("SettingsPrefab(Clone)"));
 
         // Back is off while the map tutorial shows.

@@ -71,6 +71,7 @@ namespace Host.SceneBuilders
             // The live match's messages (PVPDataController's RPCs go through the PhotonView on its object).
             manager.pvpController = new GameObject("PVPDataController", typeof(PhotonView), typeof(PVPDataController)).GetComponent<PVPDataController>();
             Wire(manager, "testField", "currentField", "pvpController");
+            MainScene.Button(manager.pauseButton, manager.gameObject, "OnPause");
 
         }
 

@@ -10,11 +10,14 @@ namespace Host.SceneBuilders
     /// The collection scene (catalogue, details, heal, fuse, sell, space, teams): the objects the code finds by name
     /// or tag, with their scripts, and the prefabs it instantiates with the inspector values the code indexes or calls
     /// by name (button targets, list sizes, hierarchy). NGUI's root is 1280 units high and 2 world units, so drops
-    /// are judged in world units as the code expects (team slot ±0.1, sell board below y -0.3).
+    /// are judged in world units as the code expects (team slot ±0.1, sell board below y -0.3): on the 960x640 screen
+    /// the team slots of the page shown are at (330,470), (480,470), (630,470), the sell board below y 224.
     /// </summary>
     public static class Collections
     {
         const float UIScale = 2f / 1280f;
+
+        static Vector3 Centre { get { return new Vector3(UIPositionHelpUtil.GetScreenWidth() / 2f, 640f, 0f); } }
 
         public static void Build()
         {
@@ -24,6 +27,9 @@ namespace Host.SceneBuilders
             GameObject root = Scenes.Create("UI Root");
             root.transform.localScale = Vector3.one * UIScale;
             GameObject panel = root.transform.Find("Panel").gameObject;
+            // NGUI's anchor puts the panel at the screen's bottom-left corner, where ButtonCopyReaction measures a touch
+            // from; the scroll and the boards sit at the screen's centre, so a drop lands where they show.
+            panel.transform.localPosition = -Centre;
             panel.AddComponent<MainHudController>();
             Button(panel, "HomeButton", panel, "HomeButtonPressed");
 
@@ -41,6 +47,7 @@ namespace Host.SceneBuilders
         // The scroll view: the catalogue or the owned pets in rows of four, with the filter and sort menus.
         static void CollectionScroll(GameObject root)
         {
+            root.transform.localPosition = Centre;
             root.tag = "CollectionScroll";
             GameObject view = root.transform.Find("CollectionScrollPanel").gameObject;
             CollectionTeamScrollPanelScript scroll = view.AddComponent<CollectionTeamScrollPanelScript>();
@@ -122,6 +129,7 @@ namespace Host.SceneBuilders
         // The team editor: one page per team, three member slots each, paged by the arrows.
         static void TeamBoard(GameObject root)
         {
+            root.transform.localPosition = Centre;
             root.tag = "TeamManagementBoard";
             GameObject view = root.transform.Find("TeamScrollPanel").gameObject;
             TeamManagerScrollPanel teams = view.AddComponent<TeamManagerScrollPanel>();
@@ -155,6 +163,7 @@ namespace Host.SceneBuilders
         // The sell board: eight slots filled by drops below y -0.3, their totals, and the sell button.
         static void SellBoard(GameObject root)
         {
+            root.transform.localPosition = Centre;
             SellManagerBoardScript board = root.AddComponent<SellManagerBoardScript>();
             Transform items = root.transform.Find("Items");
             board.itemButtons = new UIButton[8];

@@ -18,7 +18,9 @@ namespace Host.SceneBuilders
         public static void Build()
         {
             Scenes.Create("2DCamera", typeof(Camera), typeof(UICamera));
-            StoreParts.AddTo(Scenes.Create("Panel", typeof(MainHudController)));
+            GameObject panel = Scenes.Create("Panel", typeof(MainHudController));
+            StoreParts.AddTo(panel);
+            MainScene.Button(panel.transform.Find("HomeButton").gameObject, panel, "HomeButtonPressed");
             GachaController controller = Scenes.Create("GachaController", typeof(GachaController)).GetComponent<GachaController>();
             controller.aGachaScrollPanelScript.cellPrefab = Prefab("GachaScrollCell", cell =>
             {

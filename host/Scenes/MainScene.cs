@@ -51,7 +51,11 @@ namespace Host.SceneBuilders
             mapCamera.GetComponent<MainMenuMapCameraController>().aGamePreviewObjectPrefab = (GameObject)Resources.Load("GamePreview_v2");
             // The story check: a first start plays the intro story (with its skip button), a returning player sees the title.
             Scenes.Create("StoryCheck", typeof(StoryCheckScript));
-            Scenes.Create("StorySkipButton", typeof(StorySkipButtonScript));
+            Button(Scenes.Create("StorySkipButton", typeof(StorySkipButtonScript)), null, "SkipStory");
+            // The settings button, shown with the map's buttons once the camera reaches the map.
+            GameObject settingButton = Button(Scenes.Create("SettingButton"), social.gameObject, "SettingButtonPressed");
+            settingButton.SetActive(false);
+            mapCamera.GetComponent<MainMenuMapCameraController>().settingButton = settingButton;
             // The back button's handler; the announcement web view (UniWebView) with its receiver of the page's messages.
             Scenes.Create("AndroidBackButton", typeof(AndroidBackButton));
             Prefabs.Register("AnnouncementManager", manager =>
@@ -107,9 +111,10 @@ namespace Host.SceneBuilders
             return script;
         }
 
+        /// <summary>A new blank part of a prefab being filled (a prefab built again gets parts of its own), under parent.</summary>
         public static GameObject Part(string path, GameObject parent, Vector3 localPosition, params System.Type[] components)
         {
-            GameObject part = (GameObject)Resources.Load(path);
+            GameObject part = Prefabs.Part(path);
             foreach (System.Type t in components) part.AddComponent(t);
             part.transform.parent = parent.transform;
             part.transform.localPosition = localPosition;

@@ -17,7 +17,8 @@ namespace Host.SceneBuilders
             controller.aMyPetScrollPanel.cellPrefab = (GameObject)Resources.Load("PetScrollCell");
             controller.aMyPetScrollPanel.isPVP = true;
             // The HUD, whose home button leaves through the controller (MainHudController.HomeButtonPressed finds it by name).
-            Scenes.Create("Panel", typeof(MainHudController));
+            GameObject panel = Scenes.Create("Panel", typeof(MainHudController));
+            MainScene.Button(panel.transform.Find("HomeButton").gameObject, panel, "HomeButtonPressed");
             controller.timeCounter.transform.parent = controller.timerObject.transform;
             foreach (UILabel label in new[] { controller.otherRating, controller.otherWins, controller.otherLosses, controller.playerLabel2 }) label.transform.parent = controller.otherTeamInfoContainer.transform;
             controller.otherPetInfo = new[] { 1, 2, 3 }.Select(i => Scenes.Create("OtherPet" + i)).Select(card =>

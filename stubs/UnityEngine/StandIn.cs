@@ -120,6 +120,8 @@ namespace UnityEngine.StandIn
         internal static readonly Dictionary<string, Action<GameObject>> fills = new Dictionary<string, Action<GameObject>>();
         /// <summary>When the code loads the prefab at path, fill gets the blank prefab object (not in the scene, no Awake) to add components and set their fields.</summary>
         public static void Register(string path, Action<GameObject> fill) { fills[path] = fill; }
+        /// <summary>A new blank placeholder part for a prefab being filled, named as the path's last part (not Resources.Load's one asset per path).</summary>
+        public static GameObject Part(string path) { return (GameObject)Placeholders.Make(path, typeof(GameObject)); }
         /// <summary>Makes a prefab hold just the scripts given it, not take on any asked of it as a placeholder would.</summary>
         public static void Plain(GameObject prefab) { prefab.placeholder = false; }
     }
