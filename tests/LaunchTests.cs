@@ -66,6 +66,8 @@ public class LaunchTests : IDisposable
         Assert.Equal(3, team.Count(id => CollectionCore.Instance.GetEntitlementById((string)id) != null));
         Assert.Contains("start_session {cdn=2,", Log());
         Assert.Contains("app_first_launch", Log());
+        // The map's HUD starts before sign-in and runs to its end: it keeps the loaded scene for the store's return.
+        Assert.Equal(Application.loadedLevelName, AppController.Instance.sceneNameBeforeStore);
 
         // Every core module and every service reported ready; the CDN files reached their readers.
         foreach (MonoBehaviour module in new MonoBehaviour[] { UserCore.Instance, CollectionCore.Instance, GachaCore.Instance, IAPCore.Instance, SocialCore.Instance, ChatCore.Instance, CurrencyCore.Instance })

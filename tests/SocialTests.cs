@@ -66,10 +66,16 @@ public class SocialTests
         BaaSManager.Instance.OnAddMail -= done;
     }
 
+    /// <summary>The server's state: SDK records (e.g. "profiles") and the cloud data store ("cds").</summary>
+    static Dictionary<string, object> State(string part)
+    {
+        return JsonUtil.Deserialize(new WebClient().DownloadString(StandInServer.Url + "standin/state"))[part] as Dictionary<string, object>;
+    }
+
     /// <summary>The rows of a cloud data store collection, as the server keeps them.</summary>
     static List<Dictionary<string, object>> Rows(string store)
     {
-        Dictionary<string, object> cds = JsonUtil.Deserialize(new WebClient().DownloadString(StandInServer.Url + "standin/state"))["cds"] as Dictionary<string, object>;
+        Dictionary<string, object> cds = State("cds");
         return cds.ContainsKey(store) ? ((List<object>)cds[store]).Cast<Dictionary<string, object>>().ToList() : new List<Dictionary<string, object>>();
     }
 
@@ -190,6 +196,12 @@ public class SocialTests
         }
     }
 
+    /// <summary>The custom data of the user's profile, as the server keeps it.</summary>
+    static Dictionary<string, object> Saved(string user)
+    {
+        return State("profiles").Values.Cast<Dictionary<string, object>>().Single(p => (string)p["userId"] == user)["custom"] as Dictionary<string, object>;
+    }
+
     [Fact]
     public void FacebookLoginUpgradesAGuestOrFindsTheKnownPlayer()
     {
@@ -198,25 +210,31 @@ public class SocialTests
             Boot("fb220:Bob Ray");
             string bob = UserCore.Instance.mUser.UserId;
             Assert.True(UserCustomData.Instance.isGuest);
+            // Bob plays as a guest, then signs in: the record that the upgrade makes gets his progress, pets and tutorials.
+            UserCustomData.Instance.SetProgressionLevelDictionary(1, 2, true);
+            UserCustomData.Instance.IncreasePetInventoryLimit(5, true);
             LogInWithFacebook();
             Assert.Equal(bob, UserCore.Instance.mUser.UserId);
             Assert.False(UserCustomData.Instance.isGuest);
-            Dictionary<string, object> record = Rows("User").Single(r => (string)r["fbId"] == "fb220");
-            Assert.Equal(new object[] { bob, "fb220", "Bob Ray" }, new[] { "fenrerenId", "fbId", "fbName" }.Select(k => record[k]));
-            // Bob plays: his progress, pets and tutorials reach the record as the game writes them.
-            UserCustomData.Instance.SetProgressionLevelDictionary(1, 2, true);
-            BaaSManager.Instance.UpdateUserUnlockedPets(record["objectId"].ToString(), new List<object> { "BirdLevel1" });
-            BaaSManager.Instance.UpdateTutorialProgression(record["objectId"].ToString(), new List<object>());
-            Assert.True(Game.WaitFor(() => new[] { "level", "Pets", "Tutorials" }.All(Rows("User").Single(r => (string)r["fbId"] == "fb220").ContainsKey), 10));
+            Dictionary<string, object> record = null;
+            Assert.True(Game.WaitFor(() => new[] { "level", "sublevel", "Pets", "Tutorials" }.All((record = Rows("User").Single(r => (string)r["fbId"] == "fb220")).ContainsKey), 10));
+            Assert.Equal(new object[] { bob, "fb220", "Bob Ray", "1", "2" }, new[] { "fenrerenId", "fbId", "fbName", "level", "sublevel" }.Select(k => record[k]));
+            Assert.Equal(UserCustomData.Instance.unlockedAssetInfoNames, record["Pets"]);
+            Dictionary<string, object> saved = Saved(bob);
+            Assert.Equal("Bob R", saved["screenName"]);
 
-            // A new install: the guest signs in to Facebook and becomes Bob again, with his progress.
+            // A new install: the guest signs in to Facebook and becomes Bob again, with his progress, teams and pet space.
             Boot("fb220:Bob Ray");
             Assert.NotEqual(bob, UserCore.Instance.mUser.UserId);
             Assert.True(Game.Tap("FBLoginButton"));
             Assert.True(Game.WaitFor(() => UserCore.Instance.mUser.UserId == bob && AppController.Instance.baaSVerifiedUserId == bob, 20));
+            // Saving the progress read from his record puts none of the guest's data on Bob's profile.
+            Assert.Equal(saved["teamsList"], UserCore.Instance.mUser.Profiles.Current.GetCustom("teamsList"));
             Game.Wait(2);
-            Assert.Equal(bob, UserCore.Instance.mUser.UserId);
-            Assert.Equal(new[] { 1, 2 }, new[] { UserCustomData.Instance.GetMainProgressLevel(), UserCustomData.Instance.GetSubProgressLevel() });
+            Assert.Equal(new[] { 1, 2, 25 }, new[] { UserCustomData.Instance.GetMainProgressLevel(), UserCustomData.Instance.GetSubProgressLevel(), UserCustomData.Instance.petInventorySpace });
+            Assert.Equal(saved["teamsList"], UserCustomData.Instance.teamsList);
+            Assert.Equal(saved["teamsList"], Saved(bob)["teamsList"]);
+            Assert.Contains(((List<object>)UserCustomData.Instance.teamsList[0])[0], CollectionCore.Instance.GetAllEntitlements().Keys);
             Assert.Single(Rows("User"), r => (string)r["fbId"] == "fb220");
             Assert.False(Game.AlertShown, Game.Alert);
         }

@@ -105,7 +105,8 @@ public sealed class CurrencyCore : Singleton<CurrencyCore>, IModule
     /// </summary>
     public void RefreshAllBalances(int retry = 0)
     {
-        if (!ModuleHelpers.IsThisModuleActive(gameObject))
+        // Before sign-in (the map's HUD starts first) there is no bank: the refresh after sign-in brings the balances.
+        if (!ModuleHelpers.IsThisModuleActive(gameObject) || UserCore.Instance.mUser == null)
         {
             return;
         }

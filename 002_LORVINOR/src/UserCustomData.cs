@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using FENREREN.Collections;
 using LORVINOR.Base;
@@ -30,6 +31,9 @@ public class UserCustomData : Singleton<UserCustomData>
     // The next playable level; main 0 / sub 1 is the tutorial level.
     private int mainProgressLevel = 0;
     private int subProgressLevel = 1;
+    // The user whose profile SetCustomData read last: the data above is that user's.
+    private string dataUserId;
+    private bool saveAsked;
 
     /// <summary>
     /// Raised by SetCustomData once the data is read and, for a player without teams, the default
@@ -62,6 +66,9 @@ public class UserCustomData : Singleton<UserCustomData>
     public void SetCustomData()
     {
         var profile = UserCore.Instance.mUser.Profiles.Current;
+        dataUserId = UserCore.Instance.mUser.UserId;
+        BaaSManager.Instance.OnCreateUser -= WriteToNewRecord;
+        BaaSManager.Instance.OnCreateUser += WriteToNewRecord;
         teamsList = (profile.GetCustom("teamsList") as List<object>) ?? new List<object>();
         petInventorySpace = Convert.ToInt32(profile.GetCustom("petInventorySpace", petInventorySpace));
         maxPetInventorySpace = Convert.ToInt32(profile.GetCustom("maxPetInventorySpace", maxPetInventorySpace));
@@ -112,6 +119,27 @@ public class UserCustomData : Singleton<UserCustomData>
         {
             OnDefaultTeamCreated();
         }
+    }
+
+    /// <summary>
+    /// A new BaaS user record (CreateUserById: ids and name) gets this player's level, unlocked pets and
+    /// tutorials at once, as a Facebook login on another device reads them all from it.
+    /// </summary>
+    private void WriteToNewRecord(Dictionary<string, object> record)
+    {
+        if (record == null)
+        {
+            return;
+        }
+        string objectId = record["objectId"].ToString();
+        BaaSManager.Instance.UpdateUserProgression(objectId, mainProgressLevel.ToString(), subProgressLevel.ToString());
+        BaaSManager.Instance.UpdateUserUnlockedPets(objectId, unlockedAssetInfoNames);
+        List<object> tutorials = new List<object>();
+        foreach (Tutorial_Parent tutorial in TutorialDataManager.Instance.tutorialData)
+        {
+            tutorials.Add(tutorial.parentObject + "," + CustomPlayerPrefs.GetTutorial("tutorial_" + tutorial.parentObject));
+        }
+        BaaSManager.Instance.UpdateTutorialProgression(objectId, tutorials);
     }
 
     public void CreateEmptyTeam()
@@ -252,8 +280,33 @@ public class UserCustomData : Singleton<UserCustomData>
         BaaSManager.Instance.UpdatePVPData(UserCore.Instance.mUser.UserId, playerPVPStats);
     }
 
+    /// <summary>
+    /// The profile takes the data at once (SetCustomData may read it again in the same frame); the server gets it
+    /// at the end of the frame, once for all that changed in it, as two saves sent together may land in either
+    /// order and leave the older data. After a switch of user, until SetCustomData reads the new profile, the
+    /// data is the previous user's and is not saved over it.
+    /// </summary>
     private void Save()
     {
-        UserCore.Instance.UpdateCustomData(false);
+        if (dataUserId != UserCore.Instance.mUser.UserId)
+        {
+            return;
+        }
+        UserCore.Instance.mUser.Profiles.Current.SetAllCustom(GetAllData());
+        if (!saveAsked)
+        {
+            saveAsked = true;
+            StartCoroutine(SaveAtEndOfFrame());
+        }
+    }
+
+    private IEnumerator SaveAtEndOfFrame()
+    {
+        yield return new WaitForEndOfFrame();
+        saveAsked = false;
+        if (dataUserId == UserCore.Instance.mUser.UserId)
+        {
+            UserCore.Instance.UpdateCustomData(false);
+        }
     }
 }
