@@ -86,7 +86,7 @@ public class CollectionTests
         return label.GetComponent<UILabel>().text;
     }
 
-    private static bool Enabled(string button) { return Game.Find(button).GetComponent<Collider>().enabled; }
+    private static bool Enabled(string button) { return !Game.Disabled(Game.Find(button)); }
 
     /// <summary>A long press on a cell dragged to a point of the 960x640 screen (the host's drag NAME X,Y).</summary>
     private static void Drag(GameObject cell, Vector2 screen)
