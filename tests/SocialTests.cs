@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using FENREREN.Core.Users;
 using FENREREN.Lib.JsonUtil;
@@ -92,6 +93,15 @@ public class SocialTests
         Assert.True(Game.WaitFor(() => Game.Find("InboxButton") != null && Cells == cells, 10), Game.Labels());
     }
 
+    /// <summary>Taps the inbox tab once the list's last refresh has its answer: till then the game's spinner covers the
+    /// tab, and a second refresh would hand that answer to both.</summary>
+    static void TapInbox()
+    {
+        FieldInfo getMail = typeof(BaaSManager).GetField("OnGetMail", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(Game.WaitFor(() => getMail.GetValue(BaaSManager.Instance) == null, 20));
+        Assert.True(Game.Tap("InboxButton"));
+    }
+
     /// <summary>Taps the last mail's claim button and returns the alert that answers it (then closed).</summary>
     static string Claim()
     {
@@ -131,7 +141,7 @@ public class SocialTests
         Assert.Equal("Claimed: Coin 25", Claim());
         Assert.True(Game.WaitFor(() => CurrencyCore.Instance.balanceDict["Coin"] == 1025, 10));
         Assert.True(Game.WaitFor(() => Mine(me).All(m => (bool)m["claimed"]), 10));
-        Assert.True(Game.Tap("InboxButton"));
+        TapInbox();
         Assert.True(Game.WaitFor(() => Cells == 0 && Game.Find("MailScrollPanel/emptyLabel") != null, 10));
     }
 
@@ -328,7 +338,7 @@ public class SocialTests
         OpenMail(2);
         Assert.Equal("Claimed: HealthPack", Claim()); // cy's: too soon for a heart, too old for the bonus
         Assert.True(Game.WaitFor(() => Mine(me).Count(m => (bool)m["claimed"]) == 1, 10));
-        Assert.True(Game.Tap("InboxButton"));
+        TapInbox();
         Assert.True(Game.WaitFor(() => Cells == 1, 10));
         Assert.Equal("Claimed: HealthPack", Claim()); // ann's
         Assert.True(Game.WaitFor(() => Rows("Mail").Any(m => (string)m["senderId"] == me) && CurrencyCore.Instance.balanceDict["Coin"] == 1007, 10));
