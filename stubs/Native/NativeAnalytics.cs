@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Threading;
 using FENREREN.Lib.MiniJSON;
 using UnityEngine;
 
@@ -43,22 +42,16 @@ namespace FENREREN.Core.Analytics
             lock (Events) Events.Add(data);
             string body = Json.Serialize(data), url = mServerUrl, token = mAccessToken;
             if (url == null) return;
-            ThreadPool.QueueUserWorkItem(state =>
+            // Sent without holding a pool thread while the server answers (the SDK's own requests wait for those).
+            WebClient client = new WebClient();
+            client.Headers[HttpRequestHeader.ContentType] = "application/json";
+            if (token != null) client.Headers["access_token"] = token;
+            client.UploadStringCompleted += (sender, e) =>
             {
-                try
-                {
-                    using (WebClient client = new WebClient())
-                    {
-                        client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                        if (token != null) client.Headers["access_token"] = token;
-                        client.UploadString(new Uri(new Uri(url), "analytics/events"), body);
-                    }
-                }
-                catch (WebException e)
-                {
-                    Debug.LogWarning("NativeAnalytics: event " + key + " not sent: " + e.Message);
-                }
-            });
+                if (e.Error != null) Debug.LogWarning("NativeAnalytics: event " + key + " not sent: " + e.Error.Message);
+                client.Dispose();
+            };
+            client.UploadStringAsync(new Uri(new Uri(url), "analytics/events"), body);
         }
 
         private static Dictionary<string, object> ToObjects(Dictionary<string, string> values)
