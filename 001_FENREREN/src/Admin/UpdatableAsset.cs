@@ -250,13 +250,13 @@ namespace FENREREN.Admin
 		}
 		
 		/// <summary>
-		/// Restore a new asset to its original state. This will undo all modifications to the asset and move it to a EXISTING state.
+		/// Restore a new asset to its original state. This will undo all modifications to the asset and move it to a EXISTING state, or to a NEW state when it has no backing asset.
 		/// </summary>
 		public void Restore ()
 		{
 			// Resetting the properties to the backing values recomputes every flag to clean.
 			UpdateProperties ();
-			CurrentStatus = Status.EXISTING;
+			CurrentStatus = mBackingAsset != null ? Status.EXISTING : Status.NEW;
 		}
 
 		public enum Status
