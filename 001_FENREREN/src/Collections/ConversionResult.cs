@@ -101,6 +101,11 @@ namespace FENREREN.Collections
                 this.IpAddress = (string) resource["ipAddress"];
             }
 
+            if (resource.ContainsKey("transactionId"))
+            {
+                this.TransactionId = (string) resource["transactionId"];
+            }
+
             if (resource.ContainsKey("ruleIndex"))
             {
                 // An unboxing cast needs the stored value to be exactly an int; a long or double
