@@ -263,7 +263,7 @@ namespace FENREREN.Collections
 			else
 			{
 				this.GetById (entitlementId, delegate(Entitlement obtained, FENRERENError obtainingError) {
-					// If the fetch fails, the callback is never invoked.
+					// If the fetch fails, the callback gets the fetch error.
 					if (obtained != null) {
 						CollectionManager.Instance.RemoveEntitlement (obtained, delegate(Entitlement removed, FENRERENError error) {
 							if (removed != null) {
@@ -273,6 +273,8 @@ namespace FENREREN.Collections
 								callback (removed, error);
 							}
 						});	
+					} else if (callback != null) {
+						callback (null, obtainingError);
 					}
 				});
 			}
