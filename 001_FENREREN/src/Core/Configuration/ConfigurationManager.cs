@@ -19,7 +19,10 @@ namespace FENREREN.Core.Configuration
 		public static bool IsPlatformVersionValid(string version)
 		{
 			string minimumPlatformVersion = "1.5.7";
-			// Only an exact string match passes. A newer version such as "1.5.8" returns false.
+			// The minimum version or any newer version such as "1.5.8" passes.
+			System.Version parsedVersion;
+			if (System.Version.TryParse(version, out parsedVersion))
+				return parsedVersion >= new System.Version(minimumPlatformVersion);
 			return minimumPlatformVersion == version;
 		}
 	}
