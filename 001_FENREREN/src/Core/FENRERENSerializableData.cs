@@ -35,7 +35,7 @@ namespace FENREREN.Core
 			// Walks up to object so that fields declared in base classes are restored too.
 			for (Type t = this.GetType (); t != null; t = t.BaseType) {
 				//Get all the fields from our serialized class (as defined by its FieldInfo info)
-				var classFields = t.GetFields (BINDING_FLAGS);
+				var classFields = t.GetFields (BINDING_FLAGS | BindingFlags.DeclaredOnly);
 
 				foreach(var classField in classFields){
 
@@ -82,7 +82,7 @@ namespace FENREREN.Core
 		{
 			for (Type t = this.GetType (); t != null; t = t.BaseType) {
 				//Get all the fields from our serialized class (as defined by its FieldInfo info)
-				var classFields = t.GetFields (BINDING_FLAGS);
+				var classFields = t.GetFields (BINDING_FLAGS | BindingFlags.DeclaredOnly);
 
 				foreach(var classField in classFields){
 					// Constants, delegates and [SkipSerialization] members are never written.
@@ -114,7 +114,7 @@ namespace FENREREN.Core
 			typeof(Delegate).IsAssignableFrom(field.FieldType)){
 				return true;
 			}
-			var type = GetType ();
+			var type = field.DeclaringType;
 			var member = (MemberInfo)field;
 			// Auto-property backing fields are named "<Name>k__BackingField". The attribute sits
 			// on the property, so it is looked up there.
