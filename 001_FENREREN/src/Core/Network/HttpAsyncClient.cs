@@ -151,7 +151,7 @@ namespace FENREREN.Core.Network
                 return string.Empty;
             }
             // Form-encoded bodies reuse the query string format, so keys and values are sent
-            // without URL escaping.
+            // URL-escaped.
             if (contentType == ContentType.APPLICATION_X_WWW_FORM_URLENCODED)
             {
                 return queryStringFormatter(requestParams);
@@ -181,7 +181,7 @@ namespace FENREREN.Core.Network
         }
 
         /// <summary>
-        /// Joins key=value pairs with '&amp;', using ToString on each value; for example {a:1,
+        /// Joins URL-escaped key=value pairs with '&amp;', using ToString on each value; for example {a:1,
         /// b:"x"} gives "a=1&amp;b=x". A null or empty map gives "".
         /// </summary>
         private string queryStringFormatter(Dictionary<string, object> requestParams)
@@ -191,7 +191,7 @@ namespace FENREREN.Core.Network
             {
                 foreach (string key in requestParams.Keys)
                 {
-                    queryString += key + "=" + requestParams[key] + "&";
+                    queryString += Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(Convert.ToString(requestParams[key])) + "&";
                 }
                 // Drops the trailing '&' added after the last pair.
                 queryString = queryString.Remove(queryString.Length - 1);
