@@ -90,10 +90,10 @@ namespace FENREREN.Core.Users
 			Dictionary<string, object> package = new Dictionary<string, object> ();
 			// Empty lists are left out of the package entirely, so an empty Contact yields an
 			// empty dictionary.
-			if (this.Emails.Count > 0) {
+			if (this.Emails != null && this.Emails.Count > 0) {
 				package.Add (keys[0], this.Emails);
 			}
-			if (this.Phones.Count > 0) {
+			if (this.Phones != null && this.Phones.Count > 0) {
 				List<Dictionary<string, string>> phones = new List<Dictionary<string, string>> ();
 				for (int i = 0; i < this.Phones.Count; i++) {
 					phones.Add (new Dictionary<string, string> () {
