@@ -84,9 +84,16 @@ namespace FENREREN.Core.Users.Tracking
             {
                 foreach (string key in dict1.Keys)
                 {
-                    // A null value or a key missing from dict2 throws here rather than returning
+                    // A key missing from dict2 throws here rather than returning
                     // false.
-                    if (dict1[key].GetType() == typeof(Dictionary<string, object>))
+                    if (dict1[key] == null || dict2[key] == null)
+                    {
+                        if (dict1[key] != dict2[key])
+                        {
+                            return false;
+                        }
+                    }
+                    else if (dict1[key].GetType() == typeof(Dictionary<string, object>))
                     {
                         if (!IsDictionaryTheSame(dict1[key] as Dictionary<string, object>, dict2[key] as Dictionary<string, object>))
                         {
