@@ -239,11 +239,11 @@ namespace FENREREN.Core.Users
             // removed before the lookup, so the existence check uses registered logins only.
             IsIdentityValid(loginInfo);
             loginInfo.RemoveAnonyInfoForCreateRegisteredUser();
-            GetUsersByLoginInfo(loginInfo, (List<User> userList, FENRERENError getUserError) =>
+            HasUserWithLoginInfo(loginInfo, (bool userExists) =>
             {
                 // Any existing user with these logins makes creation fail with
                 // USER_EXIST_WITH_IDENTITY_ERROR, and nothing is created.
-                if (userList != null && userList.Count > 0)
+                if (userExists)
                 {
                     if (callback != null)
                     {
@@ -268,6 +268,26 @@ namespace FENREREN.Core.Users
                         }
                     });
                 }
+            });
+        }
+
+        /// <summary>
+        /// Reports whether any profile exists for the login info, without building users or
+        /// changing Current and the cache.
+        /// </summary>
+        static void HasUserWithLoginInfo(UserLoginInfo loginInfo, Action<bool> callback)
+        {
+            UserManager.Instance.GetIdentityIdByLoginInfo(loginInfo, (identityId, error) =>
+            {
+                if (error != null)
+                {
+                    callback(false);
+                    return;
+                }
+                UserManager.Instance.GetAllProfilesByIdentity(identityId, (profiles, userId, profilesError) =>
+                {
+                    callback(profilesError == null && profiles != null && profiles.Count > 0);
+                });
             });
         }
 
