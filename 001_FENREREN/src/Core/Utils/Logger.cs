@@ -97,7 +97,7 @@ namespace FENREREN.Core.Utils
 					if(list.Length > 0) {
 						result = prefix + String.Format(message.ToString(), list);
 					}
-					else if(type == typeof(string)) {
+					else if(type == typeof(string) || !(message is UnityEngine.Object)) {
 						result = prefix + message;
 					}
                     
