@@ -385,7 +385,7 @@ namespace FENREREN.Energy
 					counter++;
 					if (statusCreateError != null) { failCount++; }
 
-					// With no energies this count is never reached, so the callback never runs.
+					// With no energies this count is never reached, so that case is answered before the loop.
 					// Any sync that never reports also keeps the callback from running.
 					if (counter == energies.Count) {
 						var createEnergyBankError = (FENRERENError)null;
@@ -397,6 +397,13 @@ namespace FENREREN.Energy
 						}
 					}
 				};
+
+				if (energies.Count == 0) {
+					if (callback != null) {
+						callback(this.GetAllCached(), error);
+					}
+					return;
+				}
 
 				foreach(Energy energy in energies.Values) {
 					// Every energy is synced with rule index 0. Rule indexes are not chosen per
