@@ -36,9 +36,8 @@ namespace FENREREN.Energy
 			mController = new EnergyController ();
 			EnergyMap = new Dictionary<string, Energy>();
 			EnergyMapById = new Dictionary<string, Energy> ();
-			// Load reads Instance, which is still null while this constructor runs. A cache file
-			// that exists would then lead to a second construction and recursion, so the
-			// constructor relies on having no cache at this point.
+			// Load fills this object's maps directly, so it does not read Instance, which is
+			// still null while this constructor runs.
 			Load ();
 		}
 
@@ -116,14 +115,14 @@ namespace FENREREN.Energy
 							// An unexpected stored type makes rawKVs null, and the result then
 							// depends on ConvertToDictGeneric.
 							List<KeyValuePair<string, Energy>> rawKVs = energyMap as List<KeyValuePair<string, Energy>>;
-							Instance.EnergyMap = FENRERENSerializableData.ConvertToDictGeneric<Energy> (rawKVs);
+							EnergyMap = FENRERENSerializableData.ConvertToDictGeneric<Energy> (rawKVs);
 						}
 					}
 					if (energyfile.HasKey ("EnergyById")) {
 						object energyMapById = energyfile.GetObject ("EnergyById");
 						if (energyMapById != null) {
 							List<KeyValuePair<string, Energy>> rawKVs = energyMapById as List<KeyValuePair<string, Energy>>;
-							Instance.EnergyMapById = FENRERENSerializableData.ConvertToDictGeneric<Energy> (rawKVs);
+							EnergyMapById = FENRERENSerializableData.ConvertToDictGeneric<Energy> (rawKVs);
 						}
 					}
 
