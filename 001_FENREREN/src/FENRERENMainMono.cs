@@ -86,10 +86,11 @@ namespace FENREREN
             else if (this != sInstance)
             {
                 Destroy(gameObject);
+                return;
             }
 
-            // Load still runs after Destroy is requested, because Unity destroys the object only
-            // at the end of the frame.
+            // A duplicate returns before Load, because Unity destroys the object only at the end
+            // of the frame.
             Load();
         }
 
