@@ -54,8 +54,8 @@ namespace FENREREN.Gachas
 				List<string> gachaIds = null;
 				if(error == null){
 					// Each resource must have an "_id" dictionary holding "$oid". A missing key
-					// throws KeyNotFoundException inside the callback; an empty reply gives an empty list.
-					gachaIds = resources == null ? new List<string>() : GetGachaProvisionedIds(resources);
+					// throws KeyNotFoundException inside the callback.
+					gachaIds = GetGachaProvisionedIds(resources);
 				}
 				if(callback != null){
 					// On success the list can be empty. On error it is null.
@@ -72,7 +72,7 @@ namespace FENREREN.Gachas
 		/// <param name="resources">Resources.</param>
 		List<string> GetGachaProvisionedIds(List<Dictionary<string,object>> resources){
 			var ret = new List<string> ();
-			for(int pos = 0; pos < resources.Count; pos++){
+			for(int pos = 0; resources != null && pos < resources.Count; pos++){
 				var resource = resources[pos];
 				var id = resource["_id"] as Dictionary<string, object>;
 				ret.Add((string)id["$oid"]);
