@@ -188,12 +188,12 @@ public static SocialGraphManager Instance {
 
 		/// <summary>
 		/// The reply is expected as "L", then the phone JSON, then the e-mail JSON, joined by
-		/// "&lt;split&gt;". Empty pieces are dropped by the split. A reply whose first piece is not
+		/// "&lt;split&gt;". Empty pieces are kept by the split. A reply whose first piece is not
 		/// "L" is ignored, leaving the queue and the in-progress flag as they were.
 		/// </summary>
 		internal void ReportLoadFriendsFromAddressBook(string responseString)
         {
-			string[] responseStringArray = responseString.Split (stringSeparators, StringSplitOptions.RemoveEmptyEntries);
+			string[] responseStringArray = responseString.Split (stringSeparators, StringSplitOptions.None);
 
 			if (responseStringArray [0].CompareTo ("L") == 0) {
 				List<string> phoneNumbers = ParseArrayFromABString (responseStringArray [1], ContactType.Phone);
