@@ -48,9 +48,9 @@ public class AnimatorSineRotate : MonoBehaviour {
 			rotateZ = amplitudeRotateZ * Mathf.Cos(frequencyRotateZ * index);
 		}
 		
-		// The raw quaternion x, y and z components are used here as Euler degrees offsets, not the
-		// start angles.
-		transform.localRotation = Quaternion.Euler(startRotate.x + rotateX, startRotate.y + rotateY, startRotate.z + rotateZ);	
+		// The start Euler angles are used here as the base for the degree offsets.
+		Vector3 startEuler = startRotate.eulerAngles;
+		transform.localRotation = Quaternion.Euler(startEuler.x + rotateX, startEuler.y + rotateY, startEuler.z + rotateZ);	
 	}
 
 }
