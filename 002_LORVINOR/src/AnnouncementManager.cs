@@ -54,6 +54,7 @@ public class AnnouncementManager : Singleton<AnnouncementManager>
                 if (!String.IsNullOrEmpty(announcementUrls[index]))
                 {
                     currentAnnouncementObject = (GameObject) Instantiate(announcementPrefab, transform.position, Quaternion.identity);
+                    alreadyDisplayed = true;
 
                     UniWebView uniWebView = currentAnnouncementObject.GetComponent<UniWebView>();
                     if (uniWebView != null)
@@ -76,6 +77,7 @@ public class AnnouncementManager : Singleton<AnnouncementManager>
 
         // move on to next
         index++;
+        alreadyDisplayed = false;
         DisplayAnnouncements(false);
     }
 }
