@@ -389,6 +389,7 @@ public class BaaSCloudDataStoreService : MonoBehaviour {
         SimpleWWW.Instance.Send(request, (Response response) => { 
             if (response.status == 200) { 
                 // Both callbacks are invoked without null checks, so callers must supply both.
+                ready = false;
                 onLogout(null);
             }
             else { 
