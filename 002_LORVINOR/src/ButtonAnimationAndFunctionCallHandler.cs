@@ -300,6 +300,10 @@ public class ButtonAnimationAndFunctionCallHandler : MonoBehaviour
 				// Scene loads always send to the tagged controller, replacing any target set in
 				// the option; if no object has the tag the field becomes null.
 				buttonFunctionCallOption.functionCallTargetObj = GameObject.FindGameObjectWithTag("SceneTransitionController");
+				if (buttonFunctionCallOption.functionCallTargetObj == null)
+				{
+					return;
+				}
 			}
 
 
