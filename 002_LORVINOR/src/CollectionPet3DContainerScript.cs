@@ -29,8 +29,10 @@ public class CollectionPet3DContainerScript : MonoBehaviour {
         int index3 = 0;
 
         // Picks three distinct containers. With fewer than three entries the loops below never
-        // end. index2 starts at 0, so the first loop only runs if index1 is also 0.
+        // end. index2 and index3 start equal to index1, so both loops always draw at least once.
         index1 = Random.Range(0, pet3DScripts.Length);
+        index2 = index1;
+        index3 = index1;
 
         while (index1 == index2) {
             index2 = Random.Range(0, pet3DScripts.Length);
