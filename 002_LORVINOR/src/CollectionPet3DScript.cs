@@ -109,9 +109,9 @@ public class CollectionPet3DScript : MonoBehaviour {
                         //remove the bundle to reduce memory consumption.
                         Singleton<BundleManager>.Instance.RemoveBundle(bundlePath);
                         this.animation.Play("collectionpopin_pet1");
-                        // invokeTime is only updated here; nothing in this class schedules
-                        // PopoutPet with it.
+                        // invokeTime is only updated here; PopoutPet is scheduled with it.
                         invokeTime = GetRandomTime();
+                        Invoke("PopoutPet", invokeTime);
                     }
                 }, gameObject.name);
             }
