@@ -291,7 +291,7 @@ public class CollectionSceneController : MonoBehaviour {
                     
                     foreach(KeyValuePair<string, Entitlement> entitlementPair in entitlementDict) {
                         AssetInfo aInfo = Singleton<CollectionCore>.Instance.GetAssetInfoByName(entitlementPair.Value.AssetName);
-                        if (aInfo.asset.AssetType.Equals("Pets") == false) {
+                        if (aInfo == null || aInfo.asset.AssetType.Equals("Pets") == false) {
                             //remove entitlement which is not pet.
                             entitlementKeyList.Remove(entitlementPair.Key);
                         }
@@ -308,9 +308,8 @@ public class CollectionSceneController : MonoBehaviour {
 
                     for (int j = 0; j < _basicIDs.Count; j++) {
                         string _id = _basicIDs[j].ToString();
-                        if (_id.Equals("yet")) {
-                            // An empty pool makes Range return 0, and indexing the empty list
-                            // throws.
+                        if (_id.Equals("yet") && entitlementKeyList.Count > 0) {
+                            // Once the pool is empty, the remaining slots stay "yet".
                             int random = UnityEngine.Random.Range(0, entitlementKeyList.Count);
                             string _selectedItemId = entitlementKeyList[random];
                             _basicIDs[j] = _selectedItemId;
