@@ -155,6 +155,7 @@ public class CollectionTeamScrollPanelScript : ScrollPanel
 		if (isLoadingAllAssets) {
 			isLoadingAllAssets = false;
 			ResetScrollPanelForFullSize ();
+			LoadingSpinner.Instance.DisableLoadingSpinner ();
 			return;
 		}
 
@@ -218,7 +219,7 @@ public class CollectionTeamScrollPanelScript : ScrollPanel
 			AssetInfo assetInfo = CollectionCore.Instance.GetAssetInfoByName (item.AssetName);
 			// The storage counter counts only Pets-category entitlements. Boosters do not use
 			// space.
-			if (assetInfo.assetCategory.Equals("Pets")) {
+			if (assetInfo != null && assetInfo.assetCategory.Equals("Pets")) {
 				petEntitlement.Add (item);
 			}
 		}
