@@ -128,6 +128,14 @@ public class FENRERENUserDataHandler : MonoBehaviour
 		}
 
 		// A user must already exist before login info is added to it.
+		if (UserCore.Instance.mUser == null)
+		{
+			DLog.LogError("fenreren user is null");
+			if (OnAddLoginInfoDone != null)
+				OnAddLoginInfoDone(new FENRERENError("fenreren user is null"));
+			return;
+		}
+
 		UserCore.Instance.mUser.AddLoginInfo(loginInfo, (error) => {
 			if (error != null)
 				DLog.LogError("Convert User failed, error: " + error);
@@ -145,6 +153,14 @@ public class FENRERENUserDataHandler : MonoBehaviour
 		if (contactInfo == null)
 		{
 			DLog.LogError("Contact Info is null");
+			return;
+		}
+
+		if (UserCore.Instance.mUser == null)
+		{
+			DLog.LogError("fenreren user is null");
+			if (OnUpdateContactInfoDone != null)
+				OnUpdateContactInfoDone(new FENRERENError("fenreren user is null"));
 			return;
 		}
 
