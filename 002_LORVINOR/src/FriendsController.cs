@@ -39,6 +39,8 @@ public class FriendsController : MonoBehaviour {
 				} else {
 					LoadingSpinner.Instance.DisableLoadingSpinner();
 				}
+			} else {
+				LoadingSpinner.Instance.DisableLoadingSpinner();
 			}
 		}
 	}
