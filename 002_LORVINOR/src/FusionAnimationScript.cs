@@ -144,8 +144,8 @@ public class FusionAnimationScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// These fields remember the most recent load request so RetryDownloading can repeat it.
-	/// Several Apply3DPet calls run in a row, so a retry repeats only the last request.
+	/// These fields remember a load request so RetryDownloading can repeat it.
+	/// A failed load stores its own request here, so a retry repeats the most recently failed one.
 	/// </summary>
 	private GameObject downloadingPivot;
 	private AssetInfo downloadingAssetInfo;
@@ -205,15 +205,22 @@ public class FusionAnimationScript : MonoBehaviour
 						fusionCamera.cullingMask = 33;
 					}
 
-					downloadingPivot = null;
-					downloadingAssetInfo = null;
-					downloadingScale = 0f;
-					downlaodingShouldStartAnimation = false;
+					if (downloadingPivot == pivot)
+					{
+						downloadingPivot = null;
+						downloadingAssetInfo = null;
+						downloadingScale = 0f;
+						downlaodingShouldStartAnimation = false;
+					}
 					Singleton <BundleManager>.Instance.RemoveBundle(bundlepath);
 				}
 			}
 			else
 			{
+				downloadingPivot = pivot;
+				downloadingAssetInfo = aInfo;
+				downloadingScale = scale;
+				downlaodingShouldStartAnimation = shouldStartAnimation;
 				// The alert calls RetryDownloading on this object by name, so that method must
 				// keep its name and stay public.
 				Singleton<AlertService>.Instance.ShowAlertBox(Language.Get("LOC_ALERT_ERROR_TITLE"),Language.Get("LOC_ALERT_ERROR_TRY_AGAIN_DETAIL"),this.gameObject,"RetryDownloading",AlertSizeType.MID);
