@@ -210,7 +210,7 @@ public sealed class GPlus : MonoBehaviour
     // }
     private void OnLoginComplete(string jsonData)
     {
-        Debug.Log("OnLoginComplete - param = " + jsonData);
+        Debug.Log("OnLoginComplete");
         bool status = false;
         Dictionary<string, object> responseOBJ = this.DecodeResponse(jsonData, out status);
         if (loginCallback != null)
