@@ -203,7 +203,7 @@ public class GachaAnimationScript : MonoBehaviour {
     /// <summary>
     /// Downloads entitlementList[downloadCount] and calls itself from the load callback until all
     /// are loaded, then starts the reveal at the current index. If an entry's bundle has no data
-    /// record, no callback fires and the chain stops there.
+    /// record, the chain stops there and an error alert is shown.
     /// </summary>
     public void DownloadGachaItems(List<Entitlement> _entitlementList, Gacha _gacha, string _gacahTimeSpent, string _entitlementTimeSpent){
         LORVINOR.Base.Singleton<LoadingSpinner>.Instance.EnableLoadingSpinner (string.Empty, true);
@@ -248,6 +248,16 @@ public class GachaAnimationScript : MonoBehaviour {
                     DownloadGachaItems(_entitlementList, _gacha, _gacahTimeSpent, _entitlementTimeSpent);
                 }
             }); 
+        }
+        else {
+            downloadCount = 0;
+            LORVINOR.Base.Singleton<LoadingSpinner>.Instance.DisableLoadingSpinner ();
+            LORVINOR.Base.Singleton<AlertService>.Instance.ShowAlertBox(Language.Get("LOC_ALERT_OK"), 
+                    Language.Get("LOC_ALERT_ERROR_TITLE"), 
+                    Language.Get("LOC_ALERT_ERROR_DATA_MISSING_DETAIL"),
+                    AlertSizeType.MID);
+
+            DLog.Log("missing bundle data: " + bundleName, DLogColor.LIME);
         }
     }
 
