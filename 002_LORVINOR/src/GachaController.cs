@@ -24,9 +24,8 @@ public class GachaController : MonoBehaviour {
             LoadingSpinner.Instance.EnableLoadingSpinner (string.Empty, true);
             Gacha.GetAll (delegate (List<Gacha> gachaList, FENRERENError error) {
                 if (error == null) {
-                    // Removes only the first disabled draw; any other disabled draws stay in the
-                    // list.
-                    gachaList.Remove(gachaList.Find((item) => { return !item.Enable;}));
+                    // Removes every disabled draw from the list.
+                    gachaList.RemoveAll((item) => { return !item.Enable;});
                     for (int i = 0; i < gachaList.Count; i ++)
                     {
                         if (gachaList [i].Name == gachaName)
@@ -38,7 +37,10 @@ public class GachaController : MonoBehaviour {
                     }
 
                     DLog.Log ("Gacha sku " + gachaInputSku, DLogColor.YELLOW);
-                    aGachaScrollPanelScript.SetUpGachaScrollView ();
+                    if (aGachaScrollPanelScript != null)
+                    {
+                        aGachaScrollPanelScript.SetUpGachaScrollView ();
+                    }
             
                 } else {
                     DLog.Log ("Gacha ERROR " + error, DLogColor.MAGENTA);
