@@ -60,7 +60,7 @@ public class GhostPet : MonoBehaviour {
 		while ((transform.position - startPos).magnitude < maxDist + fadeDist) {
 			// Factor drops from 1 at maxDist to 0 at maxDist + fadeDist; with 7 and 2, a pet 8
 			// units out gets 0.5 of the trail time and width.
-			float factor = (maxDist + fadeDist - (transform.position - startPos).magnitude)/fadeDist;
+			float factor = Mathf.Clamp01((maxDist + fadeDist - (transform.position - startPos).magnitude)/fadeDist);
 			trailRenderer.time = trailStartTime * factor;
 			trailRenderer.startWidth = trailStartWidth * factor;
 			yield return new WaitForSeconds(0.1f);
