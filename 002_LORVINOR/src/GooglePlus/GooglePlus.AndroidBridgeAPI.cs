@@ -58,7 +58,7 @@ namespace GooglePlus
         //-- disconnects the users google plus account
         public override void Disconnect(GoogleRequest request)
         {
-            AndroidGooglePlusBridgeAPI.signOut(request.objectName, request.methodName);
+            AndroidGooglePlusBridgeAPI.disconnect(request.objectName, request.methodName);
         }
 
         //-- share some content with gplus
