@@ -17,6 +17,10 @@ public class InputPrefab : MonoBehaviour {
         currentObj = (GameObject)Instantiate(prefab, pos, Quaternion.identity);
     }
 
+    void OnMouseDrag() {
+        OnMouseStay();
+    }
+
     void OnMouseStay() {
         // Only follows the pointer while the press that spawned the object is still held.
         if (currentObj != null && touching) {
