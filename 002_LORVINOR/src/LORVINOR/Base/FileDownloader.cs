@@ -218,13 +218,13 @@ namespace LORVINOR.Base
 		/// <param name="path">Path.</param>
 		string GetDirectoryInPath(string path)
 		{
-			// Splits on '/' only. If no '/' appears past the first character, the whole path is
-			// returned unchanged.
-			int strIndex = path.LastIndexOf("/");
-			if (strIndex > 0) {
-				return path.Substring(0, strIndex);
+			// Splits on the platform's directory separators. A path with no directory part
+			// yields the current directory.
+			string directory = Path.GetDirectoryName(path);
+			if (!string.IsNullOrEmpty(directory)) {
+				return directory;
 			}
-			return path;
+			return ".";
 		}
 
 		/// <summary>
