@@ -75,13 +75,13 @@ namespace LORVINOR.Base
 		}
 
 		/// <summary>
-		/// Resets loadError, but entries left in pendingDownloadFileDict from an earlier call stay
-		/// and still count in CheckPendingDownloads.
+		/// Resets loadError and clears entries left in pendingDownloadFileDict from an earlier call.
 		/// </summary>
 		public void LoadFiles(List<DataFileInfo> infoList)
 		{
 			fileInfoList = infoList;
 			loadError = string.Empty;
+			pendingDownloadFileDict.Clear();
 			PerformLoadFiles();
 		}
 		
