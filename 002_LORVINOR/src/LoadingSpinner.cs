@@ -17,6 +17,7 @@ public class LoadingSpinner : Singleton<LoadingSpinner> {
     public float randomSpriteFrequency = 1.5f;
 
     private bool shouldStartRandomSprite = false;
+    private bool isDisablePending = false;
     public UILabel loadingMessage;
 
     #region Percentage Settings
@@ -68,11 +69,12 @@ public class LoadingSpinner : Singleton<LoadingSpinner> {
         if (isReady) {
             // A pending spawn and any sprites left over are cleared first, so repeated calls never
             // stack two spawn loops.
+            StopCoroutine("WaitToDisableLoadingSpinner");
             CancelInvoke("StartAnimation");
             DestroyRandomSprites();
-            // Random sprites start only when the spinner was hidden; a call while already shown
-            // keeps it without sprites.
-            if (!loadingCamera.activeSelf)
+            // Random sprites start only when the spinner was hidden or about to hide; a call while
+            // already shown keeps it without sprites.
+            if (!loadingCamera.activeSelf || isDisablePending)
             {
                 if (shouldStartRandomAnimation)
                 {
@@ -80,6 +82,7 @@ public class LoadingSpinner : Singleton<LoadingSpinner> {
 
                 }
             }
+            isDisablePending = false;
 
             loadingCamera.SetActive(true);
             animationGameObject.SetActive(true);
@@ -129,7 +132,8 @@ public class LoadingSpinner : Singleton<LoadingSpinner> {
 
             // The spinner stays visible one more second before hiding, while the percentage label
             // hides at once.
-            StartCoroutine(WaitToDisableLoadingSpinner());
+            isDisablePending = true;
+            StartCoroutine("WaitToDisableLoadingSpinner");
             HideDownloadPercentage();
         }
     }
@@ -152,9 +156,9 @@ public class LoadingSpinner : Singleton<LoadingSpinner> {
         {
             int checkNumber = 1;
             string spriteBundleSearchString = "pet_collectionatlas" + checkNumber;
-            // Probes pet_collectionatlas1 to 9 until a name is missing from the bundle. Atlases
+            // Probes pet_collectionatlas1, 2, ... until a name is missing from the bundle. Atlases
             // that fail to load are skipped.
-            while (checkNumber < 10 && BundleManager.Instance.IsResourceExistsInBundle("Sprite", spriteBundleSearchString))
+            while (BundleManager.Instance.IsResourceExistsInBundle("Sprite", spriteBundleSearchString))
             {
                 if (checkNumber < 10)
                 {
@@ -171,9 +175,9 @@ public class LoadingSpinner : Singleton<LoadingSpinner> {
 
                         atlasSpriteDict.Add(atlas.name, spriteList);
                     }
-                    checkNumber++;
-                    spriteBundleSearchString = "pet_collectionatlas" + checkNumber;
                 }
+                checkNumber++;
+                spriteBundleSearchString = "pet_collectionatlas" + checkNumber;
             }
         }
         StartAnimation();
