@@ -40,7 +40,7 @@ public class Mail  {
 		data["itemName"] = itemName; 
 		data["itemData"] = itemData; 
 		data["itemDescription"] = itemDescription;
-		data["item.itemDate"] = itemDate;
+		data["itemDate"] = itemDate;
 		
 		return data;
 	}
