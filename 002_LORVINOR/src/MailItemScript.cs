@@ -94,6 +94,7 @@ public class MailItemScript : MonoBehaviour {
 			                                   , Language.Get("LOC_ALERT_ERROR_TITLE") 
 			                                   , Language.Get("LOC_ALERT_MAIL_CLAIM_ERROR_DETAIL")
 			                                   , AlertSizeType.MID);
+			LoadingSpinner.Instance.DisableLoadingSpinner();
 		}
 		Singleton<CurrencyCore>.Instance.OnRefreshOneBalance -= OnHandleCurrencyClaim;
 	}
