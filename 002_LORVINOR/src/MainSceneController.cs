@@ -498,7 +498,7 @@ public class MainSceneController : MonoBehaviour
                 List<string> availableEntitlements = new List<string> (todummy.Keys);
                 foreach (KeyValuePair<string, Entitlement> entry in todummy) {
                     AssetInfo assetInfo = CollectionCore.Instance.GetAssetInfoByName (entry.Value.AssetName);
-                    if (!assetInfo.asset.AssetType.Equals ("Pets")) {
+                    if (assetInfo == null || !assetInfo.asset.AssetType.Equals ("Pets")) {
                         availableEntitlements.Remove (entry.Key);
                     }
                 }
@@ -514,7 +514,7 @@ public class MainSceneController : MonoBehaviour
                 //now check team
                 for (int j = 0; j < team.Count; j++) {
                     string checkingObject = team [j].ToString ();
-                    if (checkingObject.Equals ("yet")) {
+                    if (checkingObject.Equals ("yet") && availableEntitlements.Count > 0) {
                         //pick random one from availableEntitlements and erase
                         int randomIndex = UnityEngine.Random.Range (0, availableEntitlements.Count);
                         string selectedEntitlementId = availableEntitlements [randomIndex];
