@@ -133,7 +133,7 @@ public class MultiplayerService : Photon.MonoBehaviour
 		int infront = rank + variance + 1;
 		if (behind < 0)
 		{
-			behind = 0;
+			behind = -1;
 		}
 
 		TypedLobby lobby = new TypedLobby(defaultLobbyName, LobbyType.SqlLobby);
