@@ -14,19 +14,18 @@ public class ParallaxManager : MonoBehaviour
     void Awake()
     {
         isReady = false;
-        // The start position is only recorded when the camera is found here; an assigned camera
-        // keeps a zero origin.
+        // The start position is recorded whether the camera is found here or assigned.
         if (levelCamera == null)
         {
             GameObject goCamera = GameObject.FindWithTag("MainCamera");
             if (goCamera != null)
             {
                 levelCamera = goCamera.camera;
-                if (levelCamera != null)
-                {
-                    levelCameraOriginalPos = levelCamera.transform.position;
-                }
             }
+        }
+        if (levelCamera != null)
+        {
+            levelCameraOriginalPos = levelCamera.transform.position;
         }
     }
 
