@@ -41,6 +41,29 @@ public class Pet
     AssetInfo assetInfo;
     FENREREN.Collections.Entitlement entitlement;
 
+    /// <summary>
+    /// Holds the pet weakly so the Messenger subscription does not keep it alive. Once the pet
+    /// is collected, the next broadcast removes the relay on the main thread.
+    /// </summary>
+    private sealed class HealRelay
+    {
+        readonly System.WeakReference target;
+
+        public HealRelay(Pet pet)
+        {
+            target = new System.WeakReference(pet);
+        }
+
+        public void OnHealed(string petEntitlementId, int health)
+        {
+            Pet pet = target.Target as Pet;
+            if(pet != null)
+                pet.PetFullyHealed(petEntitlementId, health);
+            else
+                Messenger<string, int>.RemoveListener("PetFullyHealed", OnHealed);
+        }
+    }
+
     #region Constructors
     /// <summary>
     /// Fixed test values. A regenRate of 0 means no regeneration.
@@ -71,12 +94,7 @@ public class Pet
     {
         SetData(assetInfo, entitlement);
         
-		Messenger<string, int>.AddListener("PetFullyHealed", PetFullyHealed);
-    }
-
-    ~Pet()
-    {
-		Messenger<string, int>.RemoveListener("PetFullyHealed", PetFullyHealed);
+		Messenger<string, int>.AddListener("PetFullyHealed", new HealRelay(this).OnHealed);
     }
 
     /// <summary>
