@@ -17,6 +17,7 @@ public class PetInfoContainerScript : MonoBehaviour
     /// while still zero.
     /// </summary>
     Vector2 petIconOriginScale;
+    Vector2 affinityOriginScale;
 
     #region
     public UISprite petIcon;
@@ -374,9 +375,13 @@ public class PetInfoContainerScript : MonoBehaviour
             healthBackgroundSprite.color = new Color(175.0f / 255.0f, 157.0f / 255.0f, 214.0f / 255.0f);
             affinitySprite.spriteName = "icon_windSymbol";
         }
-        // Rescales from the symbol's current scale, not a stored original, so repeated calls build
+        // Rescales from the symbol's original scale, captured once, so repeated calls do not build
         // on each other.
-        affinitySprite.transform.localScale = UIPositionHelpUtil.GetSpriteRelativeSpriteSize(affinitySprite, affinitySprite.transform.localScale);
+        if (affinityOriginScale == Vector2.zero)
+        {
+            affinityOriginScale = affinitySprite.transform.localScale;
+        }
+        affinitySprite.transform.localScale = UIPositionHelpUtil.GetSpriteRelativeSpriteSize(affinitySprite, affinityOriginScale);
 		levelLabel.text = assetInfo.asset.GetCustom("evolveStage").ToString();
         // Runs after the element colours so that grey replaces them for a dead pet.
         if(_pet.currentHealth == 0 && skullobj != null)
