@@ -53,6 +53,10 @@ public class ServiceManager : Singleton<ServiceManager>
 	{
 		DLog.LogError(gameObject.name + ": Reset function was triggered.");
 		checkUpdate = false;
+		foreach (GameObject serviceObject in serviceObjects)
+		{
+			Destroy(serviceObject);
+		}
 		serviceObjects.Clear();
 	}
 	
