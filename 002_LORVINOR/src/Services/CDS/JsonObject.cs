@@ -17,9 +17,8 @@ namespace Services.CDS {
 			} else if (data.StartsWith ("[") && data.EndsWith ("]")) {
 				data = "{'list': "+data+"}";
 			} else if (!data.StartsWith ("{") || !data.EndsWith ("}")) {
-				// Text containing a single quote breaks this wrapping and ends in the parse error
-				// path below.
-				data = "{'content': '" + data + "'}";
+				// The text is written as an escaped JSON string value inside the wrapping.
+				data = "{'content': " + Newtonsoft.Json.JsonConvert.ToString (data) + "}";
 			}
 			try {
 				// On malformed JSON the error is logged and null is returned, so callers must
