@@ -295,13 +295,13 @@ public class SlingGameManager : MonoBehaviour
 
 	void CreateBattlePets(List<Pet> pets,List<Pet> enemyPets){
 
-		// The arrays are sized to the full lists, but the loops below fill at most
-		// default_team_space entries.
-		battlePets = new BattlePet[pets.Count];
-		battlePetObjs = new GameObject[pets.Count];
-		enemyBattlePets = new BattlePet[enemyPets.Count];
+		int num = int.Parse(Singleton<ConfigDataManager>.Instance.GetConfigValue("default_team_space", 3).ToString());
 
-		int num = int.Parse((string) Singleton<ConfigDataManager>.Instance.GetConfigValue("default_team_space", 3));
+		// The arrays are sized to what the loops below fill, at most default_team_space
+		// entries.
+		battlePets = new BattlePet[Math.Min(num, pets.Count)];
+		battlePetObjs = new GameObject[Math.Min(num, pets.Count)];
+		enemyBattlePets = new BattlePet[Math.Min(num, enemyPets.Count)];
 
 
 		// Tutorial pets get a fixed 5 slings and tutorial enemies get 2, overriding their own
