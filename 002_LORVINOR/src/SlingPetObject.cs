@@ -146,9 +146,10 @@ public class SlingPetObject : MonoBehaviour
 			trailRenderer.enabled = false;
 		}
 
+		ResetPosition();
+
 		// hide the sling pet
 		gameObject.SetActive(false);		
-		ResetPosition();
 	}
 
 	/// <summary>
@@ -546,6 +547,10 @@ public class SlingPetObject : MonoBehaviour
 						SlingGameManager.instance.SlingDone();
 					}
 				}
+			}
+			else
+			{
+				isStopped = false;
 			}
 
 			lastPosition = transform.position;
