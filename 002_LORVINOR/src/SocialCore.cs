@@ -160,11 +160,19 @@ public sealed class SocialCore : Singleton<SocialCore>, IModule
 
     public void GetContactFromDeviceAddressBook()
     {
-        // This adds the delegate list as it stands now. Handlers attached to
-        // OnGetContactsFromAddressBook later are not reached by this request. If it has no
-        // handlers yet, nothing is added.
-        socialDataHandler.OnGetContactsFromAddressBook += OnGetContactsFromAddressBook;
+        // Results are forwarded to the handlers attached to OnGetContactsFromAddressBook when
+        // they arrive.
+        socialDataHandler.OnGetContactsFromAddressBook -= ForwardContactsFromAddressBook;
+        socialDataHandler.OnGetContactsFromAddressBook += ForwardContactsFromAddressBook;
         socialDataHandler.GetContactFromDeviceAddressBook();
+    }
+
+    private void ForwardContactsFromAddressBook(List<String> phoneNumbers, List<String> emails)
+    {
+        if (OnGetContactsFromAddressBook != null)
+        {
+            OnGetContactsFromAddressBook(phoneNumbers, emails);
+        }
     }
 
     // Refresh Received Invitation List
@@ -225,24 +233,28 @@ public sealed class SocialCore : Singleton<SocialCore>, IModule
     {
         // Every action result comes back through OnInvitationChanged, which patches or reloads the
         // caches.
+        socialInvitationHandler.OnInvitationAction -= OnInvitationChanged;
         socialInvitationHandler.OnInvitationAction += OnInvitationChanged;
         socialInvitationHandler.SendInvitation(toUserID);
     }
 
     public void AcceptInvitation(string invitationId)
     {
+        socialInvitationHandler.OnInvitationAction -= OnInvitationChanged;
         socialInvitationHandler.OnInvitationAction += OnInvitationChanged;
         socialInvitationHandler.AcceptInvitation(invitationId);
     }
 
     public void DeclineInvitation(string invitationId)
     {
+        socialInvitationHandler.OnInvitationAction -= OnInvitationChanged;
         socialInvitationHandler.OnInvitationAction += OnInvitationChanged;
         socialInvitationHandler.DeclineInvitation(invitationId);
     }
 
     public void RevokeInvitation(string invitationId)
     {
+        socialInvitationHandler.OnInvitationAction -= OnInvitationChanged;
         socialInvitationHandler.OnInvitationAction += OnInvitationChanged;
         socialInvitationHandler.RevokeInvitation(invitationId);
     }
