@@ -180,7 +180,7 @@ public class TeamManagerScrollPanel :ScrollPanel {
 	void CheckDirectionButton(){
 		//get all cells
 		TeamManagerScrollCell[] _allCells=this.gameObject.GetComponentsInChildren<TeamManagerScrollCell>();
-		// Shown teams are reported only as 0, 1 or 2: first, last, or anything between them.
+		// Shown teams are reported as 0 for the first, the last index for the last, or 1 for anything between them.
 		if(((int)_allCells[0].gameObject.transform.position.x==0)){//if display the first cell
 			rightButton.SetActive(true);
 			leftButton.SetActive(false);
@@ -188,7 +188,7 @@ public class TeamManagerScrollPanel :ScrollPanel {
 		}else if(((int)_allCells[_allCells.Length-1].gameObject.transform.position.x==0)){//display the last cell
 			rightButton.SetActive(false);
 			leftButton.SetActive(true);
-			currentlyShowingTeamIndex=2;
+			currentlyShowingTeamIndex=_allCells.Length-1;
 		}else{
 			leftButton.SetActive(true);
 			rightButton.SetActive(true);
