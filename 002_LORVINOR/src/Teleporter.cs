@@ -27,6 +27,7 @@ public class Teleporter : MonoBehaviour {
 	/// </summary>
 	void OnDisable(){
 		StopAllCoroutines ();
+		teleporting = false;
 		if (obj != null && SlingGameManager.instance.state == SlingGameState.FEEDING) {
 			obj.SetActive (true);
 			obj.rigidbody2D.velocity = velocity;
@@ -40,13 +41,14 @@ public class Teleporter : MonoBehaviour {
 
 	void OnTriggerEnter2D(Collider2D other) {
 		if (SlingGameManager.instance.state == SlingGameState.FEEDING) {
-			if (other.rigidbody2D != null) {
+			if (other.rigidbody2D != null && !teleporting) {
 				// Keeps the body's own z instead of the endpoint's.
 				float z = other.gameObject.transform.position.z;
 				velocity = Quaternion.Euler (rotationDiff) * other.rigidbody2D.velocity;
 				aVelocity = other.rigidbody2D.angularVelocity;
 				
 				obj = other.gameObject;
+				teleporting = true;
 				other.rigidbody2D.Sleep ();
 				other.gameObject.SetActive (false);
 				other.gameObject.transform.position = new Vector3 (endPoint.transform.position.x, 
@@ -62,6 +64,7 @@ public class Teleporter : MonoBehaviour {
 
 	IEnumerator ExitTeleporter(){
 		yield return new WaitForSeconds (teleDelay);
+		teleporting = false;
 		// If the state has left FEEDING, the object stays inactive.
 		if (SlingGameManager.instance.state == SlingGameState.FEEDING) {
 			obj.SetActive (true);
