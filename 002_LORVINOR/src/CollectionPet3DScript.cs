@@ -19,10 +19,10 @@ public class CollectionPet3DScript : MonoBehaviour {
         Random.seed = randomSeed;
 
         // Builds a list of non-"Items" entitlements with no two sharing an asset name.
-        // GetAssetInfoByName must not return null here.
+        // Entitlements whose asset info is missing are skipped.
         foreach (Entitlement ent in Singleton<CollectionCore>.Instance.GetAllEntitlements().Values) {
             AssetInfo aInfo = Singleton<CollectionCore>.Instance.GetAssetInfoByName(ent.AssetName);
-            if (aInfo.asset.AssetType.Equals("Items") == false) {
+            if (aInfo != null && aInfo.asset.AssetType.Equals("Items") == false) {
                 //for excluding duplicated ones added.
                 if (allEntList.Find(item => item.AssetName.Equals(ent.AssetName)) == null) {
                     allEntList.Add(ent);
