@@ -114,6 +114,8 @@ public class PvpTests
         Boot();
         Join();
         Assert.True(Game.WaitFor(() => PhotonNetwork.room != null, 10), Why());
+        // The search's spinner stays past the hide of the screen's earlier spinner.
+        Game.Wait(1.5f);
         Assert.True(Game.Tap("buttonObject"), Why());
         Assert.True(Game.WaitFor(() => Game.Find("joinButton") != null && !LoadingSpinner.Instance.loadingCamera.activeSelf, 5), Why());
         Assert.Null(PhotonNetwork.room);

@@ -116,6 +116,7 @@ public class SdkJobsTests
         Assert.NotEqual(anonymous.UserId, created.UserId);
         Assert.Same(created, User.Current);
         Assert.Equal(FENRERENError.USER_EXIST_WITH_IDENTITY_ERROR, Call<User>(done => User.Create(other, null, done)).Item2);
+        Assert.Same(created, User.Current);
 
         User byId = Ok<User>(done => User.GetUserById(anonymous.UserId, done));
         Assert.Equal(anonymous.Profiles.Current.Id, byId.Profiles.Current.Id);
@@ -194,6 +195,11 @@ public class SdkJobsTests
         Frames.Run(0.2f);
         Assert.Single(Bridge.Messages, m => m.StartsWith("FENRERENScheduleNotifications fenreren_Stamina|Full|"));
         Assert.Equal(3, Ok<EnergyStatus>(done => bank.Sync("Stamina", done)).CurrentEnergy);
+
+        // The next run finds the energy rules in the file cache.
+        Forget(typeof(EnergyManager));
+        StartPlatform();
+        Assert.Equal(3, Ok<EnergyStatus>(done => User.CurrentProfile.EnergyBank.Sync("Stamina", done)).CurrentEnergy);
     }
 
     [Fact]

@@ -88,7 +88,7 @@ public class SdkNetworkTests
             RestClient client = new RestClient(server.Url, Tokens(server.Url, host), host);
             List<HttpResponse> responses = new List<HttpResponse>();
             host.StartCoroutine(client.getMethod("/v1/items", ContentType.APPLICATION_JSON, null,
-                new Dictionary<string, object> { { "count", 2 }, { "name", "x" } }, responses.Add));
+                new Dictionary<string, object> { { "count", 2 }, { "name", "x" }, { "q", "a&b=c" } }, responses.Add));
 
             Assert.True(Frames.RunUntil(() => responses.Count > 0, 20));
             Frames.Run(0.5f);
@@ -97,8 +97,8 @@ public class SdkNetworkTests
             Assert.Equal(200, responses[0].Status);
             Assert.Equal(new[] {
                 "POST /oauth/token token= type=application/x-www-form-urlencoded client_id=app&client_secret=secret&grant_type=client_credentials",
-                "GET /v1/items?count=2&name=x token=t1 type=application/json ",
-                "GET /v1/items?count=2&name=x token=t1 type=application/json " }, server.Log);
+                "GET /v1/items?count=2&name=x&q=a%26b%3Dc token=t1 type=application/json ",
+                "GET /v1/items?count=2&name=x&q=a%26b%3Dc token=t1 type=application/json " }, server.Log);
         }
     }
 
