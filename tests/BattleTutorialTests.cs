@@ -9,7 +9,7 @@ using Xunit;
 using static Player;
 
 /// <summary>
-/// The battle tutorial (issue 11): a new player's first level 0-1 goes to TutorialBattleScene, where the feeding
+/// The battle tutorial: a new player's first level 0-1 goes to TutorialBattleScene, where the feeding
 /// tutorial steps the player through the battle; from the program's start in the host.
 /// </summary>
 public class BattleTutorialTests

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>The launch chain from the first scene to the world map (issue 5), and the rules it rests on.</summary>
+/// <summary>The launch chain from the first scene to the world map, and the rules it rests on.</summary>
 public class LaunchTests : IDisposable
 {
     private readonly StringWriter log = new StringWriter();

@@ -11,7 +11,7 @@ using UnityEngine.StandIn;
 using Xunit;
 
 /// <summary>
-/// Tutorials, announcements, the debug panel, the back button, pause/resume/quit (issue 11): each job run in the host
+/// Tutorials, announcements, the debug panel, the back button, pause/resume/quit: each job run in the host
 /// from the program's start, then the rules they rest on.
 /// </summary>
 public class TutorialTests : IDisposable
