@@ -19,28 +19,28 @@ namespace Host
     /// </summary>
     public static class Game
     {
-        /// <summary>The repository's root (data files): the first folder upward from the working folder or this assembly that holds 002_LORVINOR; tests may set it.</summary>
+        /// <summary>The repository's root (data files): the first folder upward from the working folder or this assembly that holds LORVINOR/Resources; tests may set it.</summary>
         public static string Root { get; set; } = FindRoot();
 
         public static string ServerUrl { get; private set; }
 
         /// <summary>
         /// Points everything at serverUrl (e.g. http://127.0.0.1:8080/): the SDK settings file (FENREREN_SETTINGS,
-        /// from 001_FENREREN/settings.json with its platformServer replaced) and the AppConfig values of
-        /// 002_LORVINOR/Resources/AppConfig.json ("{server}" replaced). Environment overrides: LORVINOR_CDS_USER,
+        /// from FENREREN/settings.json with its platformServer replaced) and the AppConfig values of
+        /// LORVINOR/Resources/AppConfig.json ("{server}" replaced). Environment overrides: LORVINOR_CDS_USER,
         /// LORVINOR_CDS_PASSWORD, PHOTON_APP_ID. Registers the scenes and the prefab values.
         /// </summary>
         public static void Configure(string serverUrl)
         {
             ServerUrl = serverUrl.EndsWith("/") ? serverUrl : serverUrl + "/";
-            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH") ?? Path.Combine(Root, "002_LORVINOR", "Resources"));
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH") ?? Path.Combine(Root, "LORVINOR", "Resources"));
             string sdkSettings = Path.Combine(Path.GetTempPath(), "fenreren-settings-" + new Uri(ServerUrl).Port + ".json");
-            Dictionary<string, object> settings = FENREREN.Lib.JsonUtil.JsonUtil.Deserialize(File.ReadAllText(Path.Combine(Root, "001_FENREREN", "settings.json")));
+            Dictionary<string, object> settings = FENREREN.Lib.JsonUtil.JsonUtil.Deserialize(File.ReadAllText(Path.Combine(Root, "FENREREN", "settings.json")));
             settings["platformServer"] = ServerUrl;
             File.WriteAllText(sdkSettings, FENREREN.Lib.JsonUtil.JsonUtil.Serialize(settings));
             Environment.SetEnvironmentVariable("FENREREN_SETTINGS", sdkSettings);
 
-            Dictionary<string, object> values = FENREREN.Lib.JsonUtil.JsonUtil.Deserialize(File.ReadAllText(Path.Combine(Root, "002_LORVINOR", "Resources", "AppConfig.json")));
+            Dictionary<string, object> values = FENREREN.Lib.JsonUtil.JsonUtil.Deserialize(File.ReadAllText(Path.Combine(Root, "LORVINOR", "Resources", "AppConfig.json")));
             Func<string, string, string> value = (key, env) => (env == null ? null : Environment.GetEnvironmentVariable(env)) ?? ((string)values[key]).Replace("{server}", ServerUrl);
             AppConfig config = AppConfig.Instance;
             config.SetEnvIndex(0);
@@ -294,7 +294,7 @@ namespace Host
             {
                 for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
                 {
-                    if (Directory.Exists(Path.Combine(d.FullName, "002_LORVINOR"))) return d.FullName;
+                    if (Directory.Exists(Path.Combine(d.FullName, "LORVINOR", "Resources"))) return d.FullName;
                 }
             }
             return Directory.GetCurrentDirectory();

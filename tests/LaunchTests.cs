@@ -113,7 +113,7 @@ public class LaunchTests : IDisposable
         int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         using (System.Diagnostics.Process server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",
-            "\"" + Path.Combine(dir, "Server.exe") + "\" " + port + " --seed \"" + seed + "\" --cdn \"" + Path.Combine(StandInServer.Root, "002_LORVINOR", "cdn") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            "\"" + Path.Combine(dir, "Server.exe") + "\" " + port + " --seed \"" + seed + "\" --cdn \"" + Path.Combine(StandInServer.Root, "LORVINOR", "cdn") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
         {
             try
             {

@@ -31,7 +31,7 @@ public static class StandInServer
         probe.Stop();
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "Server.exe") + "\" " + port
-            + " --seed \"" + Path.Combine(dir, "seed.json") + "\" --cdn \"" + Path.Combine(Root, "002_LORVINOR", "cdn") + "\" --stdin")
+            + " --seed \"" + Path.Combine(dir, "seed.json") + "\" --cdn \"" + Path.Combine(Root, "LORVINOR", "cdn") + "\" --stdin")
         { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
         process = Process.Start(info);
         process.OutputDataReceived += (s, e) => { };
@@ -48,6 +48,6 @@ public static class StandInServer
         string settings = Path.Combine(Path.GetTempPath(), "fenreren-settings-" + port + ".json");
         File.WriteAllText(settings, File.ReadAllText(Path.Combine(dir, "settings.json")).Replace("http://127.0.0.1:8080/", url));
         Environment.SetEnvironmentVariable("FENREREN_SETTINGS", settings);
-        Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", Path.Combine(Root, "002_LORVINOR", "Resources"));
+        Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", Path.Combine(Root, "LORVINOR", "Resources"));
     }
 }

@@ -33,7 +33,7 @@ public static class Program
         server.BeginOutputReadLine();
         try
         {
-            File.WriteAllText("run/sdk-example/settings.json", File.ReadAllText("001_FENREREN/settings.json").Replace("http://127.0.0.1:8080/", url));
+            File.WriteAllText("run/sdk-example/settings.json", File.ReadAllText("FENREREN/settings.json").Replace("http://127.0.0.1:8080/", url));
             Environment.SetEnvironmentVariable("FENREREN_SETTINGS", "run/sdk-example/settings.json");
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", "run/sdk-example/persistent");
             UnityEngine.Debug.writer = new StreamWriter("run/sdk-example/sdk.log") { AutoFlush = true };

@@ -90,13 +90,13 @@ namespace StandIn
             }
         }
 
-        /// <summary>Default CDN folder: 002_LORVINOR/cdn of the repository above the program or the working folder.</summary>
+        /// <summary>Default CDN folder: LORVINOR/cdn of the repository above the program or the working folder.</summary>
         static string FindCdn()
         {
             foreach (var start in new[] { AppDomain.CurrentDomain.BaseDirectory, Directory.GetCurrentDirectory() })
                 for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
                 {
-                    string c = Path.Combine(d.FullName, "002_LORVINOR", "cdn");
+                    string c = Path.Combine(d.FullName, "LORVINOR", "cdn");
                     if (Directory.Exists(c)) return c;
                 }
             return null;

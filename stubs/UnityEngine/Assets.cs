@@ -85,7 +85,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 
-        /// <summary>UNITY_RESOURCES_PATH, else 002_LORVINOR/Resources in the first folder upward from here that holds it.</summary>
+        /// <summary>UNITY_RESOURCES_PATH, else LORVINOR/Resources in the first folder upward from here that holds it.</summary>
         public static string root
         {
             get
@@ -95,9 +95,9 @@ namespace UnityEngine
                 if (!string.IsNullOrEmpty(env)) return mRoot = Path.GetFullPath(env);
                 foreach (var start in new[] { Directory.GetCurrentDirectory(), AppDomain.CurrentDomain.BaseDirectory })
                     for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
-                        if (Directory.Exists(Path.Combine(d.FullName, "002_LORVINOR")))
-                            return mRoot = Path.Combine(d.FullName, "002_LORVINOR", "Resources");
-                return mRoot = Path.GetFullPath(Path.Combine("002_LORVINOR", "Resources"));
+                        if (Directory.Exists(Path.Combine(d.FullName, "LORVINOR", "Resources")))
+                            return mRoot = Path.Combine(d.FullName, "LORVINOR", "Resources");
+                return mRoot = Path.GetFullPath(Path.Combine("LORVINOR", "Resources"));
             }
             set { mRoot = value; }
         }

@@ -9,13 +9,13 @@ namespace FENREREN
 {
     /// <summary>
     /// The SDK settings, read from a JSON file shipped with the game: the file named by the
-    /// FENREREN_SETTINGS environment variable, else 001_FENREREN/settings.json under the working
+    /// FENREREN_SETTINGS environment variable, else FENREREN/settings.json under the working
     /// directory. Keys: appId, appSecret, appVersion, platformServer.
     /// </summary>
     internal class PlatformSettings : INPNFSettings
     {
         private const string PATH_VARIABLE = "FENREREN_SETTINGS";
-        private const string DEFAULT_PATH = "001_FENREREN/settings.json";
+        private const string DEFAULT_PATH = "FENREREN/settings.json";
 
         public string AppId { get; private set; }
 
