@@ -252,12 +252,7 @@ public class GachaAnimationScript : MonoBehaviour {
         else {
             downloadCount = 0;
             LORVINOR.Base.Singleton<LoadingSpinner>.Instance.DisableLoadingSpinner ();
-            LORVINOR.Base.Singleton<AlertService>.Instance.ShowAlertBox(Language.Get("LOC_ALERT_OK"), 
-                    Language.Get("LOC_ALERT_ERROR_TITLE"), 
-                    Language.Get("LOC_ALERT_ERROR_DATA_MISSING_DETAIL"),
-                    AlertSizeType.MID);
-
-            DLog.Log("missing bundle data: " + bundleName, DLogColor.LIME);
+            ShowMissingBundleData(bundleName);
         }
     }
 
@@ -451,14 +446,21 @@ public class GachaAnimationScript : MonoBehaviour {
 
         }
         else {
-            LORVINOR.Base.Singleton<AlertService>.Instance.ShowAlertBox(Language.Get("LOC_ALERT_OK"), 
-                    Language.Get("LOC_ALERT_ERROR_TITLE"), 
-                    Language.Get("LOC_ALERT_ERROR_DATA_MISSING_DETAIL"),
-                    AlertSizeType.MID);
-
-            DLog.Log("missing bundle data: " + bundleName, DLogColor.LIME);
+            ShowMissingBundleData(bundleName);
         }
 
+    }
+
+    /// <summary>
+    /// Tells the player that a bundle has no data record, and logs its name.
+    /// </summary>
+    void ShowMissingBundleData(string bundleName) {
+        LORVINOR.Base.Singleton<AlertService>.Instance.ShowAlertBox(Language.Get("LOC_ALERT_OK"), 
+                Language.Get("LOC_ALERT_ERROR_TITLE"), 
+                Language.Get("LOC_ALERT_ERROR_DATA_MISSING_DETAIL"),
+                AlertSizeType.MID);
+
+        DLog.Log("missing bundle data: " + bundleName, DLogColor.LIME);
     }
 
     /// <summary>
