@@ -190,6 +190,15 @@ public class SdkJobsTests
         Frames.Pause(false);
         Frames.Step();
         Assert.Equal(3, bank.GetCached("Stamina").CurrentEnergy);
+        // Back after 100 s away with 50 s left on the unit: that unit, and 250 s left on the next one.
+        EnergyStatus stamina = bank.GetCached("Stamina");
+        Frames.Pause(true);
+        typeof(EnergyStatus).GetProperty("LastQuitTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(stamina, DateTime.Now.AddSeconds(-100));
+        typeof(EnergyStatus).GetProperty("TimeLeftToNextEnergy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(stamina, 50);
+        Frames.Pause(false);
+        Frames.Step();
+        Assert.Equal(4, stamina.CurrentEnergy);
+        Assert.InRange(stamina.TimeLeftToNextEnergy, 248, 250);
         lock (Bridge.Messages) Bridge.Messages.Clear();
         bank.EnableNotification("Stamina", "Full");
         Frames.Run(0.2f);

@@ -73,6 +73,12 @@ public class SdkStorageTests
         prefs.SetObject("ids", new List<string> { "x" });
         Assert.Throws<ArgumentException>(() => prefs.SetString("coins", "five"));
         Assert.True(prefs.SaveSync());
+        // Save with a callback runs on the main thread, where PlayerPrefs may be used.
+        bool? savedOnMainThread = null;
+        Thread main = Thread.CurrentThread;
+        prefs.Save(ok => savedOnMainThread = ok && Thread.CurrentThread == main);
+        Assert.True(Frames.RunUntil(() => savedOnMainThread != null, 5));
+        Assert.True(savedOnMainThread.Value);
 
         Restart();
         prefs = StorageManager.PlayerPrefSettings;

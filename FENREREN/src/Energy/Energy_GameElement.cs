@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Timers;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using System.Runtime.CompilerServices;
 
 using FENREREN.Core;
 using FENREREN.Core.Storage;
@@ -121,6 +122,7 @@ namespace FENREREN.Energy{
 		private DateTime LastQuitTime { get; set; }
 		private string LocalNotificationsMessage { get; set; }
 	
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		internal void UpdateIndexBounds(int MaxEnergy, int MinEnergy, int BoundsIndex, string message, int RechargeRate) {
 			/*
 			 * This method is called to update the energy when the user logs in.
@@ -170,6 +172,7 @@ namespace FENREREN.Energy{
 			}
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		private void TimeElapsed(object	sender , System.Timers.ElapsedEventArgs e ) {
 
 			/*
@@ -183,7 +186,7 @@ namespace FENREREN.Energy{
 			
 			if (RechargeTimer != null) {
 				// Runs on a thread-pool thread. These fields are changed here and from the main
-				// thread without locking.
+				// thread, so every method that changes them holds this object's lock.
 				if (TimeLeftToNextEnergy > 0) {
 					TimeLeftToNextEnergy -= 1;
 					SendTimeLeftInvoker(TimeLeftToNextEnergy);
@@ -218,6 +221,7 @@ namespace FENREREN.Energy{
 			}
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		internal void UpdateCurrentEnergy(int updatedEnergy) {
 			/*
 			 * This method executes an energy update. It is called from different threads and is thread safe
@@ -268,6 +272,7 @@ namespace FENREREN.Energy{
 		}
 
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		internal void UpdateOnQuit () {
 			/*
 			 * Called when the user quits the game
@@ -322,6 +327,7 @@ namespace FENREREN.Energy{
 			base.GetObjectData(info, context);
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		internal void UpdateTimeLeft () {
 
 			/*
@@ -333,17 +339,17 @@ namespace FENREREN.Energy{
 			DateTime now = DateTime.Now;
 			span = now.Subtract (LastQuitTime);
 			int elapsedSeconds = (int)span.TotalSeconds;
-			// Integer division drops any remainder. It throws when RechargeDuration is zero.
-			int gainedEnergy = elapsedSeconds / RechargeDuration;
+			// The saved countdown ends the first unit, and each full duration after it adds one
+			// more. Integer division drops any remainder. It throws when RechargeDuration is zero.
+			int gainedEnergy = (elapsedSeconds + RechargeDuration - TimeLeftToNextEnergy) / RechargeDuration;
 			int prevEnergyLeft = TimeLeftToNextEnergy;
 			if (CurrentEnergy <= MaxEnergy) {
 				UpdateCurrentEnergy(Math.Min(CurrentEnergy + gainedEnergy, MaxEnergy));
 			}
 
-			// The leftover seconds are taken from the saved countdown, with Math.Abs keeping the
-			// result positive. With 30 left, duration 60 and 100 seconds away, one unit is gained
-			// and |30-40| = 10 seconds remain.
-			int updatedTimeLeft = (CurrentEnergy == MaxEnergy) ? 0 : Math.Abs(prevEnergyLeft - (elapsedSeconds - RechargeDuration*gainedEnergy));
+			// The time left is what remains of the unit in progress. With 30 left, duration 60
+			// and 100 seconds away, two units are gained and 60 - 10 = 50 seconds remain.
+			int updatedTimeLeft = (CurrentEnergy == MaxEnergy) ? 0 : RechargeDuration - (elapsedSeconds + RechargeDuration - prevEnergyLeft) % RechargeDuration;
 			TimeLeftToNextEnergy = updatedTimeLeft;
 			// The timer is created only if catch-up left a countdown running but no live timer, as
 			// after a reload.

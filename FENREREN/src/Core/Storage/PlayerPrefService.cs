@@ -183,11 +183,11 @@ namespace FENREREN.Core.Storage
 		//--------------- SAVE PUBLIC METHODS ---------------
 
 		/// <summary>
-		/// save to file async
+		/// save on the main thread's next frame, as PlayerPrefs may only be used there
 		/// </summary>
 		/// <param name="callback">Callback.</param>
 		public void Save(Action<bool> callback) {
-			Loom.RunAsync(() => {
+			Loom.QueueOnMainThread(() => {
 				bool result = false;
 				try {
 					result = SaveSync();
