@@ -251,6 +251,24 @@ public class CollectionTests
         Tap("fuseButton");
         Assert.True(Game.WaitFor(() => Game.Alert == LanguageOf("LOC_ALERT_ERROR_FUSION_TITLE") + ": " + LanguageOf("LOC_ALERT_ERROR_FUSION_DETAIL"), 10), Game.Alert);
         Assert.Equal(5, CollectionCore.Instance.GetAllEntitlements().Count);
+        Assert.True(Game.WaitFor(() => !LoadingSpinner.Instance.loadingCamera.activeSelf && Game.Find("FusionAnimation(Clone)") == null, 5), Game.Labels());
+    }
+
+    [Fact]
+    public void ThePetsViewCanBeLeftWhenItsModelCannotLoad()
+    {
+        Open("FoxLevel1", "TurtleLevel1");
+        // The CDN can't be reached: the model's download fails, and the close and back buttons come back.
+        LORVINOR.Base.AppConfig.Instance.SetCDNUrl(0, "http://127.0.0.1:1/cdn");
+        OpenDetail("Fox");
+        Game.Key(KeyCode.Escape);
+        Assert.True(Game.WaitFor(() => Game.Find("CollectionDetailView") == null, 5), "the back button left the view open");
+        // No bundle data for the model: the alert shows and the view can still be closed.
+        AssetBundleDataHandler.Instance.assetBundleDataDict.Remove("turtlelevel1");
+        OpenDetail("Turtle");
+        Assert.Equal(LanguageOf("LOC_ALERT_ERROR_TITLE") + ": " + LanguageOf("LOC_ALERT_ERROR_DATA_MISSING_DETAIL"), Game.Alert);
+        Tap("closeButton");
+        Assert.Null(Game.Find("CollectionDetailView"));
     }
 
     [Fact]

@@ -105,25 +105,53 @@ public class LaunchTests : IDisposable
     public void AServerMinimumAboveTheAppShowsTheUpgradeAlertThatOpensTheStore()
     {
         // A server of its own whose version config asks for at least 1.1.0 (the app is 1.0.0).
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
         string seed = Path.Combine(persistent + "-seed.json");
-        File.WriteAllText(seed, File.ReadAllText(Path.Combine(dir, "seed.json")).Replace("\"min_app_android\": \"1.0.0\"", "\"min_app_android\": \"1.1.0\""));
+        File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")).Replace("\"min_app_android\": \"1.0.0\"", "\"min_app_android\": \"1.1.0\""));
+        WithOwnServer(seed, Path.Combine(StandInServer.Root, "LORVINOR", "cdn"), () =>
+        {
+            Assert.False(Game.Boot());
+            Assert.Equal("Upgrade: " + PF.Localization.Language.Get("LOC_ALERT_UPGRADE_DETAIL"), Game.Alert);
+            Assert.True(Game.Tap("OkButton"));
+            Assert.Contains("OpenURL " + ConfigDataManager.Instance.GetConfigValue("google_store_url"), Log());
+        });
+    }
+
+    [Fact]
+    public void ASpriteBundleThatCannotBeDownloadedEndsTheLaunchInTheErrorDialog()
+    {
+        // A CDN of its own without the "sprite" bundle.
+        string cdn = persistent + "-cdn";
+        foreach (string file in Directory.GetFiles(Path.Combine(StandInServer.Root, "LORVINOR", "cdn"), "*", SearchOption.AllDirectories))
+        {
+            string copy = cdn + file.Substring(Path.Combine(StandInServer.Root, "LORVINOR", "cdn").Length);
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        File.Delete(Path.Combine(cdn, "2", "AssetBundles", "android", "sprite"));
+        WithOwnServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"), cdn, () =>
+        {
+            Assert.False(Game.Boot(60));
+            Assert.Equal("Error: " + PF.Localization.Language.Get("LOC_ALERT_ERROR_TRY_AGAIN_DETAIL"), Game.Alert);
+        });
+    }
+
+    /// <summary>A fresh engine against a server of its own (seed file, CDN folder), killed after test.</summary>
+    private void WithOwnServer(string seed, string cdn, Action test)
+    {
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
         System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
         int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         using (System.Diagnostics.Process server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",
-            "\"" + Path.Combine(dir, "Server.exe") + "\" " + port + " --seed \"" + seed + "\" --cdn \"" + Path.Combine(StandInServer.Root, "LORVINOR", "cdn") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            "\"" + Path.Combine(dir, "Server.exe") + "\" " + port + " --seed \"" + seed + "\" --cdn \"" + cdn + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
         {
             try
             {
                 server.BeginOutputReadLine();
                 Start("http://127.0.0.1:" + port + "/");
                 Assert.True(Game.WaitFor(() => Answers("http://127.0.0.1:" + port + "/ping"), 10));
-                Assert.False(Game.Boot());
-                Assert.Equal("Upgrade: " + PF.Localization.Language.Get("LOC_ALERT_UPGRADE_DETAIL"), Game.Alert);
-                Assert.True(Game.Tap("OkButton"));
-                Assert.Contains("OpenURL " + ConfigDataManager.Instance.GetConfigValue("google_store_url"), Log());
+                test();
             }
             finally
             {
@@ -225,5 +253,18 @@ public class LaunchTests : IDisposable
         lock (syncLog) log.GetStringBuilder().Clear();
         Frames.Pause(true);
         Assert.DoesNotContain("registering local notification.... 01", Log());
+    }
+
+    [Fact]
+    public void AResumeWhoseVersionCheckFailsStillHidesTheSpinner()
+    {
+        Assert.True(Game.Boot(), Game.Alert ?? "not on the world map");
+        // From now on the server refuses the SDK's calls (an app it doesn't know); the reachability probe still answers.
+        typeof(FENREREN.Core.Network.FENRERENRestClient).GetField("mUrlPathV1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(FENREREN.FENRERENMain.RestClient, "/v1/app/unknown/version/1.0.0");
+        Frames.Pause(true);
+        Frames.Pause(false);
+        Game.Wait(3);
+        Assert.False(LoadingSpinner.Instance.loadingCamera.activeSelf);
     }
 }

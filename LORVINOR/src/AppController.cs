@@ -285,8 +285,8 @@ public class AppController : Singleton<AppController>
         AssetBundleDataInfo bundleDataInfo = AssetBundleDataHandler.Instance.assetBundleDataDict[bundleName];
         string md5 = bundleDataInfo.md5;
 
-        // The md5 from the bundle data is passed with the path. On error the callback does
-        // nothing, so the launch stops at the loading spinner.
+        // The md5 from the bundle data is passed with the path. On error the launch ends in the
+        // quit dialog, as a failed init does.
         BundleManager.Instance.LoadAssetBundle(bundlePath , md5,
                                                delegate(string error, AssetBundle _assetBundle) { // success handler
             if (string.IsNullOrEmpty(error))
@@ -298,7 +298,7 @@ public class AppController : Singleton<AppController>
             }
             else
             {
-                // DO NOTHING
+                ShowErrorQuitDialog(Language.Get("LOC_ALERT_ERROR_TRY_AGAIN_DETAIL"));
             }
         },
                                                null // error handler.
@@ -424,11 +424,10 @@ public class AppController : Singleton<AppController>
 				}
 
 				DLog.Log("cdn_verison: " + CDN_VERSION, DLogColor.GREEN);
-
-                // The spinner is only turned off on success; if version fetch fails, it stays
-                // visible.
-                LoadingSpinner.Instance.DisableLoadingSpinner();
             }
+
+            // The spinner is turned off whether or not the version fetch succeeded.
+            LoadingSpinner.Instance.DisableLoadingSpinner();
         });
     }
 
@@ -579,6 +578,12 @@ public class AppController : Singleton<AppController>
 
     public void AndroidScheduleNotifications(string notificationId, string message, int time)
     {
+        // The Java bridge exists only on Android; iOS has its own method.
+        if (Application.platform == RuntimePlatform.IPhonePlayer)
+        {
+            IOSScheduleNotifications(notificationId, message, time);
+            return;
+        }
         // Java receives every argument as a string, including the time.
         object[] obj = new string[] { notificationId, message, time.ToString()};
         Debug.LogError("registering local notification.... 02");

@@ -91,8 +91,8 @@ public class CollectionDetailController : MonoBehaviour
 	
 	public void SetUpPetInfo(Pet _aPet)
 	{
-		// These controls stay hidden until the model bundle has loaded; the load callback turns
-		// them back on.
+		// These controls stay hidden until the model bundle load ends; the load callback turns
+		// them back on, and with no bundle data the close and back buttons come back at once.
 		closeButton.SetActive(false);
 		petZoomButton.SetActive(false);
 		sellButton.gameObject.SetActive(false);
@@ -225,19 +225,20 @@ public class CollectionDetailController : MonoBehaviour
 							UIPositionHelpUtil.ResetShader(actualPet);
 						}
 					}
-					// The view may already be destroyed when the callback runs, and OnDestroy
-					// nulls these fields.
-					if(closeButton != null)
-					{
-						closeButton.SetActive(true);
-						petZoomButton.SetActive(true);
-						CheckSellButton();
-						Singleton<AndroidBackButton>.Instance.gameObject.SetActive(true);
-					}
 					
 					// Only the bundle is released here; the instantiated copy stays under the
 					// pivot.
 					BundleManager.Instance.RemoveBundle (bundlePath);
+				}
+				// The view may already be destroyed when the callback runs, and OnDestroy
+				// nulls these fields. The buttons come back on a failed load too, so the view
+				// can be left.
+				if(closeButton != null)
+				{
+					closeButton.SetActive(true);
+					petZoomButton.SetActive(true);
+					CheckSellButton();
+					Singleton<AndroidBackButton>.Instance.gameObject.SetActive(true);
 				}
 				LoadingSpinner.Instance.DisableLoadingSpinner ();
 			}, null);
@@ -246,6 +247,8 @@ public class CollectionDetailController : MonoBehaviour
 		{ 
 			AlertService.Instance.ShowAlertBox(Language.Get("LOC_ALERT_OK"), Language.Get("LOC_ALERT_ERROR_TITLE"), Language.Get("LOC_ALERT_ERROR_DATA_MISSING_DETAIL"), AlertSizeType.MID);
 			DLog.Log("missing bundle data: " + bundleLName, DLogColor.LIME);
+			closeButton.SetActive(true);
+			Singleton<AndroidBackButton>.Instance.gameObject.SetActive(true);
 		}
 		
 		// Without an entitlement the heal button is fully disabled. At full health only its
@@ -892,6 +895,8 @@ public class CollectionDetailController : MonoBehaviour
 	{
 		Singleton<CollectionCore>.Instance.conversionsHandler.OnApplyConversion -= OnConversionSucceed;
 		Singleton<CollectionCore>.Instance.conversionsHandler.OnApplyConversionFailed -= OnConversionFailed;
+		LoadingSpinner.Instance.DisableLoadingSpinner();
+		Destroy(fusionAnimationGameObj);
 		
 		AlertService.Instance.ShowAlertBox(Language.Get("LOC_ALERT_OK"), Language.Get("LOC_ALERT_ERROR_FUSION_TITLE"), Language.Get("LOC_ALERT_ERROR_FUSION_DETAIL"), AlertSizeType.MID);
 	}

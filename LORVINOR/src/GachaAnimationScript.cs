@@ -539,10 +539,19 @@ public class GachaAnimationScript : MonoBehaviour {
     {
         LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnRefreshOneBalance -= HandleOnRefreshOneBalance;
         LORVINOR.Base.Singleton<CurrencyCore>.Instance.OnCreditedFailed -= HandleOnCreditedFailed;
-        // A failed credit is retried with the same name and amount, with no limit on the number of
-        // attempts.
-        ConvertItemsToCurrency(currency_name, currency_amount);
+        // A failed credit is tried again with the same name and amount when the player confirms,
+        // so a server that keeps failing is not flooded and the spinner does not stay on.
+        LORVINOR.Base.Singleton<LoadingSpinner>.Instance.DisableLoadingSpinner();
+        LORVINOR.Base.Singleton<AlertService>.Instance.ShowConfirmAlertBox(Language.Get("LOC_ALERT_OK"), Language.Get("LOC_ALERT_CANCEL_BUTTON"), Language.Get("LOC_ALERT_ERROR_TITLE"), Language.Get("LOC_ALERT_ERROR_TRY_AGAIN_DETAIL"), gameObject, "RetryCredit");
 
+    }
+
+    void RetryCredit(bool flag)
+    {
+        if (flag)
+        {
+            ConvertItemsToCurrency(currency_name, currency_amount);
+        }
     }
 
     void OnAddHealthPackFailure(FENRERENError error) {

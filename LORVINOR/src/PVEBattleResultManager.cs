@@ -361,10 +361,15 @@ public class PVEBattleResultManager : MonoBehaviour
 		yield return new WaitForSeconds(0.5f);
 		
 		// An event with no accumulated attack only updates the defence bar. It still has to clear
-		// playingBattleEvent, or OnRoundDone would wait forever.
+		// playingBattleEvent and replay a round end that arrived meanwhile, or the round would
+		// wait forever.
 		if (attacker.CurrentAttack == 0)
 		{
 			playingBattleEvent = false; //reset
+			if (waitingForRoundDone)
+			{
+				OnRoundDone();
+			}
 			yield break;
 		}
 		
