@@ -120,10 +120,10 @@ public class LaunchTests : IDisposable
     public void ASpriteBundleThatCannotBeDownloadedEndsTheLaunchInTheErrorDialog()
     {
         // A CDN of its own without the "sprite" bundle.
-        string cdn = persistent + "-cdn";
-        foreach (string file in Directory.GetFiles(Path.Combine(StandInServer.Root, "LORVINOR", "cdn"), "*", SearchOption.AllDirectories))
+        string cdn = persistent + "-cdn", shipped = Path.Combine(StandInServer.Root, "LORVINOR", "cdn");
+        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
         {
-            string copy = cdn + file.Substring(Path.Combine(StandInServer.Root, "LORVINOR", "cdn").Length);
+            string copy = cdn + file.Substring(shipped.Length);
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }

@@ -339,17 +339,19 @@ namespace FENREREN.Energy{
 			DateTime now = DateTime.Now;
 			span = now.Subtract (LastQuitTime);
 			int elapsedSeconds = (int)span.TotalSeconds;
-			// The saved countdown ends the first unit, and each full duration after it adds one
-			// more. Integer division drops any remainder. It throws when RechargeDuration is zero.
-			int gainedEnergy = (elapsedSeconds + RechargeDuration - TimeLeftToNextEnergy) / RechargeDuration;
+			// Seconds since the saved unit began: its countdown ends the first unit, and each full
+			// duration after it adds one more. Integer division drops any remainder. It throws when
+			// RechargeDuration is zero.
 			int prevEnergyLeft = TimeLeftToNextEnergy;
+			int sinceUnitStart = elapsedSeconds + RechargeDuration - prevEnergyLeft;
+			int gainedEnergy = sinceUnitStart / RechargeDuration;
 			if (CurrentEnergy <= MaxEnergy) {
 				UpdateCurrentEnergy(Math.Min(CurrentEnergy + gainedEnergy, MaxEnergy));
 			}
 
 			// The time left is what remains of the unit in progress. With 30 left, duration 60
 			// and 100 seconds away, two units are gained and 60 - 10 = 50 seconds remain.
-			int updatedTimeLeft = (CurrentEnergy == MaxEnergy) ? 0 : RechargeDuration - (elapsedSeconds + RechargeDuration - prevEnergyLeft) % RechargeDuration;
+			int updatedTimeLeft = (CurrentEnergy == MaxEnergy) ? 0 : RechargeDuration - sinceUnitStart % RechargeDuration;
 			TimeLeftToNextEnergy = updatedTimeLeft;
 			// The timer is created only if catch-up left a countdown running but no live timer, as
 			// after a reload.
